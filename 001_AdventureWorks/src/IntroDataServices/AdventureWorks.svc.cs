@@ -1,0 +1,18 @@
+using System.Linq;
+using System.Web;
+using System.ServiceModel;
+using System.Data.Services;
+using System.Data.Services.Common;
+using AdventureWorks;
+
+namespace IntroDataServices
+{
+	public class AdventureWorks : DataService<AdventureWorksContext>
+	{
+		public static void InitializeService(IDataServiceConfiguration config)
+		{
+			config.SetEntitySetAccessRule("Categories", EntitySetRights.All);
+			config.SetEntitySetAccessRule("Products", EntitySetRights.All);
+		}
+	}
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Data;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+
+namespace Oblaria
+{
+    class Client
+    {
+        static void Main()
+        {
+            ChannelFactory<IStoredProcedures> wcfClientFactory = new ChannelFactory<IStoredProcedures>("");
+            UpdateFactoryFormatter(wcfClientFactory);
+            IStoredProcedures consumerProxy = wcfClientFactory.CreateChannel();
+
+            using (DataReaderContainer drc = consumerProxy.GetAllRoutes())
+            {
+                for (int f = 0; f < drc.Reader.FieldCount; f++)
+                {
+                    Console.Write(drc.Reader.GetName(f));
+                    Console.Write(",");
+                }
+                Console.WriteLine();
+                while (drc.Reader.Read())
+                {
+                    for (int f = 0; f < drc.Reader.FieldCount; f++)
+                    {
+                        Console.Write(drc.Reader.GetValue(f));
+                        Console.Write(",");
+                    }
+                    Console.WriteLine();
+                }
+            }
+            ((IClientChannel)consumerProxy).Close();
+
+            Console.WriteLine();
+            Console.WriteLine("Press <ENTER> to terminate client.");
+            Console.ReadLine();
+        }
+
+        static void UpdateFactoryFormatter(ChannelFactory<IStoredProcedures> wcfClientFactory)
+        {
+            foreach (OperationDescription op in wcfClientFactory.Endpoint.Contract.Operations)
+            {
+                ReplaceFormatterBehavior(op, wcfClientFactory.Endpoint.Address);
+            }
+        }
+
+        public static void ReplaceFormatterBehavior(OperationDescription operationDescription, EndpointAddress address)
+        {
+            IOperationBehavior innerBehavior = operationDescription.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+            if (innerBehavior == null)
+            {
+                innerBehavior = operationDescription.Behaviors.Remove<XmlSerializerOperationBehavior>();
+                if (innerBehavior == null)
+                {
+                    SqlServerOperationBehavior ssob = operationDescription.Behaviors.Find<SqlServerOperationBehavior>();
+                    if (ssob == null)
+                    {
+                        throw new System.InvalidOperationException("Could not find DataContractFormatter or XmlSerializer on the contract");
+                    }
+                }
+            }
+            SqlServerOperationBehavior behavior = new SqlServerOperationBehavior(address);
+            behavior.InnerFormatterBehavior = innerBehavior;
+            operationDescription.Behaviors.Add(behavior);
+        }
+    }
+}

@@ -1,0 +1,300 @@
+namespace Oblaria
+{
+    using System;
+    using System.Web;
+    using System.Web.Services;
+    using System.Data;
+    using System.Data.Sql;
+    using System.Data.SqlClient;
+    using System.ServiceModel.Description;
+    using System.Text;
+    using System.Xml.Schema;
+    using System.Xml;
+    using System.Web.Services.Description;
+    using System.ServiceModel;
+    using System.Diagnostics;
+    using System.ServiceModel.Dispatcher;
+    using System.ServiceModel.Channels;
+    using Binding = System.Web.Services.Description.Binding;
+    using Message = System.Web.Services.Description.Message;
+    using ServiceDescription = System.Web.Services.Description.ServiceDescription;
+
+    public class wcf4sql : System.Attribute, IContractBehavior, IWsdlExportExtension
+    {
+        private const string WCF2SQLNamespace = "urn:oblaria:wcf2sql";
+        private const string AddressingNamespace = "http://www.w3.org/2006/05/addressing/wsdl";
+        private const string XSDNamespace = "http://www.w3.org/2001/XMLSchema";
+        private ContractDescription contractDescription;
+        XmlDocument owner = new XmlDocument();
+        public wcf4sql()
+        {
+        }
+
+        public void ExportContract(WsdlExporter exporter, WsdlContractConversionContext context)
+        {
+            Debugger.Break();
+            XmlSchema contractSchema = new XmlSchema();
+            contractSchema.ElementFormDefault = XmlSchemaForm.Qualified;
+            contractSchema.TargetNamespace = WCF2SQLNamespace;
+
+            SqlConnection sqconn = new SqlConnection("Data source=.;database=Dispach;integrated security=sspi");
+            using (sqconn)
+            {
+                sqconn.Open();
+                using (SqlCommand sc = sqconn.CreateCommand())
+                {
+                    sc.CommandText = @"select sys.all_objects.name, sys.all_objects.modify_date, sys.all_parameters.* 
+                    from sys.all_objects FULL OUTER JOIN sys.all_parameters ON (sys.all_parameters.object_id = sys.all_objects.object_id)
+                    where 
+	                    sys.all_objects.type = 'P' AND
+	                    is_ms_shipped = 0
+                    ORDER BY sys.all_objects.name, sys.all_objects.object_id, parameter_id";
+
+                    sc.CommandType = CommandType.Text;
+                    using (SqlDataReader rs = sc.ExecuteReader())
+                    {
+                        Operation op = null;
+                        XmlSchemaSequence inputParameters = null;
+                        XmlSchemaSequence outputParameters = null;
+                        bool first = true;
+                        int last_objid = 0;
+                        string last_name = string.Empty;
+
+                        while (rs.Read())
+                        {
+                            if (first)
+                            {
+                                first = false;
+                                last_objid = rs.IsDBNull(2) ? 0 : rs.GetInt32(2);
+                                last_name = rs.GetString(0);
+                                last_name = XmlConvert.EncodeLocalName(last_name);
+
+                                op = CreatePortTypeOperation(context, contractSchema, last_name);
+                                inputParameters = CreateInputParameter(context, contractSchema, last_name, op);
+                                outputParameters = CreateOutputParameter(context, contractSchema, last_name, op);
+                                context.WsdlPortType.Operations.Add(op);
+                            }
+                            else
+                            {
+                                if (rs.IsDBNull(2))
+                                {
+                                    last_name = rs.GetString(0);
+                                    last_name = XmlConvert.EncodeLocalName(last_name);
+
+                                    op = CreatePortTypeOperation(context, contractSchema, last_name);
+                                    inputParameters = CreateInputParameter(context, contractSchema, last_name, op);
+                                    outputParameters = CreateOutputParameter(context, contractSchema, last_name, op);
+                                    context.WsdlPortType.Operations.Add(op);
+                                }
+                                else if (last_objid != rs.GetInt32(2))
+                                {
+                                    last_objid = rs.GetInt32(2);
+                                    last_name = rs.GetString(0);
+                                    last_name = XmlConvert.EncodeLocalName(last_name);
+
+                                    op = CreatePortTypeOperation(context, contractSchema, last_name);
+                                    inputParameters = CreateInputParameter(context, contractSchema, last_name, op);
+                                    outputParameters = CreateOutputParameter(context, contractSchema, last_name, op);
+                                    context.WsdlPortType.Operations.Add(op);
+                                }
+                            }
+
+                            if (!rs.IsDBNull(2))
+                            {
+                                XmlSchemaElement element = new XmlSchemaElement();
+                                element.MinOccurs = 1;
+                                element.MaxOccurs = 1;
+
+                                element.Name = rs.GetString(3).Substring(1);
+                                Byte type = rs.GetByte(rs.GetOrdinal("system_type_id"));
+                                switch (type)
+                                {
+                                    case 35:    // text
+                                    case 36:    // uniqueidentifier
+                                    case 99:    // ntext
+                                    case 167:   // varchar
+                                    case 175:   // char
+                                    case 231:   // nvarchar
+                                    case 239:   // nchar
+                                        element.SchemaTypeName = new XmlQualifiedName("string", XSDNamespace);
+                                        element.IsNillable = true;
+                                        break;
+                                    case 165:   // varbinary
+                                    case 173:   // binary
+                                        element.SchemaTypeName = new XmlQualifiedName("base64Binary", XSDNamespace);
+                                        element.IsNillable = true;
+                                        break;
+                                    case 58:    // smalldatetime
+                                    case 61:    // datetime
+                                        element.SchemaTypeName = new XmlQualifiedName("dateTime", XSDNamespace);
+                                        element.IsNillable = false;
+                                        break;
+                                    case 56:    // int
+                                        element.SchemaTypeName = new XmlQualifiedName("int", XSDNamespace);
+                                        element.IsNillable = false;
+                                        break;
+                                    case 127:   // bigint
+                                        element.SchemaTypeName = new XmlQualifiedName("long", XSDNamespace);
+                                        element.IsNillable = false;
+                                        break;
+                                    case 48:    // tinyint
+                                        element.SchemaTypeName = new XmlQualifiedName("byte", XSDNamespace);
+                                        element.IsNillable = false;
+                                        break;
+                                    case 104:   // bit
+
+                                        element.SchemaTypeName = new XmlQualifiedName("boolean", XSDNamespace);
+                                        element.IsNillable = false;
+                                        break;
+                                    case 52:    // smallint
+                                        element.SchemaTypeName = new XmlQualifiedName("short", XSDNamespace);
+                                        element.IsNillable = false;
+                                        break;
+                                    case 141:   // xml
+                                        element.SchemaTypeName = new XmlQualifiedName("any", XSDNamespace);
+                                        element.IsNillable = true;
+                                        break;
+                                    default:
+                                        break;
+                                }
+                                inputParameters.Items.Add(element);
+                            }
+                        }
+                    }
+                }
+            }
+
+            exporter.GeneratedXmlSchemas.Add(contractSchema);
+        }
+
+        public void ExportEndpoint(WsdlExporter exporter, WsdlEndpointConversionContext context)
+        {
+            ServiceDescription wsdl = exporter.GeneratedWsdlDocuments[0].ServiceDescriptions["http://tempuri.org/"];
+            Port p = new Port();
+            p.Name = "sqlserver_IStoredProcedures";
+
+            p.Binding = new XmlQualifiedName("sqlserver_IStoredProcedures", "http://tempuri.org/");
+
+            SoapAddressBinding soap_addr = new SoapAddressBinding();
+
+            soap_addr.Location = Uri.EscapeUriString("sqlserver://dbhost.example:sqlexpress/Dispach?integrated security=sspi");
+
+            p.Extensions.Add(soap_addr);
+            wsdl.Services[0].Ports.Add(p);
+
+            Binding binding = new Binding();
+
+            binding.Name = "sqlserver_IStoredProcedures";
+
+            binding.Type = new XmlQualifiedName("IStoredProcedures", WCF2SQLNamespace);
+
+            SoapBinding soapBinding = new SoapBinding();
+
+            soapBinding.Transport = "http://schemas.xmlsoap.org/soap/sqlserver";
+            
+            binding.Extensions.Add(soapBinding);
+
+            wsdl.Bindings.Add(binding);
+            CreateBindingOperation(binding, "dg");
+        }
+
+        private Operation CreatePortTypeOperation(WsdlContractConversionContext context, XmlSchema schema, string operationName)
+        {
+            Operation portTypeOperation = new Operation();
+            portTypeOperation.Name = operationName;
+
+            return portTypeOperation;
+        }
+
+        private XmlSchemaSequence CreateOutputParameter(WsdlContractConversionContext context, XmlSchema schema, string operationName, Operation op)
+        {
+            OperationMessage message = new OperationOutput();
+            message.Message = new XmlQualifiedName("IStoredProcedures_" + operationName + "_OutputParameters", WCF2SQLNamespace);
+            message.ExtensibleAttributes = new XmlAttribute[] { owner.CreateAttribute("Action", AddressingNamespace) };
+            message.ExtensibleAttributes[0].Value = WCF2SQLNamespace + "/IStoredProcedures/" + operationName + "Response";
+            op.Messages.Add(message);
+
+            Message m = new Message();
+            m.Name = "IStoredProcedures_" + operationName + "_OutputParameters";
+            MessagePart outPart = new MessagePart();
+            outPart.Name = "parameters";
+            outPart.Element = new XmlQualifiedName(operationName + "Response", WCF2SQLNamespace);
+            m.Parts.Add(outPart);
+            context.WsdlPortType.ServiceDescription.Messages.Add(m); // <wsdl:message/>
+
+            XmlSchemaElement parameters = new XmlSchemaElement();
+            parameters.Name = operationName + "Response";
+            XmlSchemaComplexType parametersType = new XmlSchemaComplexType();
+            parameters.SchemaType = parametersType;
+            parametersType.Particle = new XmlSchemaSequence();
+            schema.Items.Add(parameters);
+
+            return parametersType.Particle as XmlSchemaSequence;
+        }
+
+        private XmlSchemaSequence CreateInputParameter(WsdlContractConversionContext context, XmlSchema schema, string operationName, Operation op)
+        {
+            OperationMessage message = new OperationInput();
+            message.Message = new XmlQualifiedName("IStoredProcedures_" + operationName + "_InputParameters", WCF2SQLNamespace);
+            message.ExtensibleAttributes = new XmlAttribute[] { owner.CreateAttribute("Action", AddressingNamespace) };
+            message.ExtensibleAttributes[0].Value = WCF2SQLNamespace + "/IStoredProcedures/" + operationName;
+            op.Messages.Add(message);
+
+            Message m = new Message();
+            m.Name = "IStoredProcedures_" + operationName + "_InputParameters";
+            MessagePart inPart = new MessagePart();
+            inPart.Name = "parameters";
+            inPart.Element = new XmlQualifiedName(operationName, WCF2SQLNamespace);
+            m.Parts.Add(inPart);
+            context.WsdlPortType.ServiceDescription.Messages.Add(m);
+            XmlSchemaElement parameters = new XmlSchemaElement();
+            parameters.Name = operationName;
+            XmlSchemaComplexType parametersType = new XmlSchemaComplexType();
+            parameters.SchemaType = parametersType;
+            parametersType.Particle = new XmlSchemaSequence();
+            schema.Items.Add(parameters);
+
+            return parametersType.Particle as XmlSchemaSequence;
+        }
+
+        private void CreateBindingOperation(Binding binding, string operationName)
+        {
+            OperationBinding standardOperation = new OperationBinding();
+
+            standardOperation.Name = operationName;
+
+            SoapOperationBinding soapbinding = new SoapOperationBinding();
+            soapbinding.SoapAction = WCF2SQLNamespace + "/IStoredProcedures/" + operationName;
+            soapbinding.Style = SoapBindingStyle.Document;
+            standardOperation.Extensions.Add(soapbinding);
+
+            SoapBodyBinding body = new SoapBodyBinding();
+            body.Use = SoapBindingUse.Literal;
+            standardOperation.Input = new System.Web.Services.Description.InputBinding();
+            standardOperation.Input.Extensions.Add(body);
+
+            standardOperation.Output = new OutputBinding();
+            standardOperation.Output.Extensions.Add(body);
+
+            binding.Operations.Add(standardOperation);
+        }
+
+        public void AddBindingParameters(ContractDescription description, ServiceEndpoint endpoint, BindingParameterCollection parameters)
+        {
+        }
+
+        public void ApplyClientBehavior(ContractDescription description, ServiceEndpoint endpoint, ClientRuntime proxy)
+        {
+        }
+
+        public void ApplyDispatchBehavior(ContractDescription description, ServiceEndpoint endpoint, DispatchRuntime dispatch)
+        {
+            contractDescription = description;
+        }
+
+        public void Validate(ContractDescription description, ServiceEndpoint endpoint)
+        {
+        }
+
+    }
+}
