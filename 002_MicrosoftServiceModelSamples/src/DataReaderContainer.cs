@@ -1,14 +1,24 @@
 /*
- * Holds the SqlDataReader that the formatter returns as a call's result.
+ * Holds the SqlDataReader that the formatter returns as a call's result. The Oblaria client names it
+ * Oblaria.DataReaderContainer and disposes it when done, which closes the reader.
  */
+using System;
 using System.Runtime.Serialization;
 using System.Data.SqlClient;
 
-namespace Microsoft.ServiceModel.Samples
+namespace Oblaria
 {
     [DataContract]
-    public class DataReaderContainer
+    public class DataReaderContainer : IDisposable
     {
         public SqlDataReader Reader;
+
+        public void Dispose()
+        {
+            if (Reader != null)
+            {
+                Reader.Close();
+            }
+        }
     }
 }

@@ -13,6 +13,7 @@ using System.ServiceModel.Channels;
 using System.Reflection;
 using System.Data.SqlClient;
 using System.Collections.Generic;
+using Oblaria;
 
 namespace Microsoft.ServiceModel.Samples
 {

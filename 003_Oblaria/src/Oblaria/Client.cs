@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.ServiceModel;
 using System.ServiceModel.Description;
+using Microsoft.ServiceModel.Samples;
 
 namespace Oblaria
 {

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Linq.Expressions;
+using System.Text;
+using System.Xml;
+using ExpressionSerializer;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Job 11: lambdas go to XML and back, and the copy gives the same results as the original.
+    public class ExpressionTreeSerializerTests
+    {
+        static Expression<Func<T, TResult>> RoundTrip<T, TResult>(Expression<Func<T, TResult>> expression)
+        {
+            StringBuilder xml = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(xml))
+            {
+                ExpressionTreeSerializer.Serialize(expression, writer);
+            }
+            return (Expression<Func<T, TResult>>)ExpressionTreeSerializer.DeserializeExpression(XmlReader.Create(new StringReader(xml.ToString())));
+        }
+
+        static void AssertSameResults<T, TResult>(Expression<Func<T, TResult>> expression, params T[] inputs)
+        {
+            Func<T, TResult> original = expression.Compile();
+            Func<T, TResult> copy = RoundTrip(expression).Compile();
+            foreach (T input in inputs)
+            {
+                Assert.Equal(original(input), copy(input));
+            }
+        }
+
+        [Fact]
+        public void LambdasKeepTheirResults()
+        {
+            int limit = 3;
+            AssertSameResults<int, bool>(x => x > 2 && x * 2 != 8, 1, 3, 4, 5);
+            AssertSameResults<int, bool>(x => x < limit || x == 10, 1, 3, 10);
+            AssertSameResults<string, bool>(s => s.StartsWith("Ea") && s.Length > 4, "Eastern", "East", "Western");
+            AssertSameResults<int, string>(x => x % 2 == 0 ? "even" : "odd", 1, 2);
+            AssertSameResults<int, bool>(x => !(x > 2), 1, 5);
+            AssertSameResults<int, long>(x => -(long)x + 1, 1, 7);
+        }
+    }
+}
