@@ -50,9 +50,10 @@ namespace Microsoft.ServiceModel.Samples
 
             }
 
-            // SyncMethod must be set. If no formatter exists by now, or the action or address is
-            // null, the SqlServerParameterFormatter constructor throws ArgumentNullException.
-            runtime.Formatter = new SqlServerParameterFormatter(description.Name, runtime.SyncMethod.GetParameters(), runtime.Formatter, 
+            // Mono leaves the runtime's SyncMethod null; the description's is the same method. If no
+            // formatter exists by now, or the action or address is null, the
+            // SqlServerParameterFormatter constructor throws ArgumentNullException.
+            runtime.Formatter = new SqlServerParameterFormatter(description.Name, (runtime.SyncMethod ?? description.SyncMethod).GetParameters(), runtime.Formatter, 
                 runtime.Action, endpointAddress);
         }
 

@@ -48,8 +48,13 @@ namespace Microsoft.ServiceModel.Samples
         {
             // The message carries the operation's action, and the endpoint address is applied to
             // it so that its addressing headers name the target.
+            // Mono's EndpointAddress.ApplyTo throws NotImplementedException, so what it does is done here.
             Message message = Message.CreateMessage(messageVersion, action);
-            address.ApplyTo(message);
+            message.Headers.To = address.Uri;
+            foreach (AddressHeader header in address.Headers)
+            {
+                message.Headers.Add(header.ToMessageHeader());
+            }
 			// The header action becomes the third path segment of the action URI. For a path
 			// /IStoredProcedures/GetItems the segments are "/", "IStoredProcedures/" and
 			// "GetItems", so the header is GetItems. An action with fewer than three segments

@@ -49,6 +49,14 @@ namespace Oblaria
 
         public static void ReplaceFormatterBehavior(OperationDescription operationDescription, EndpointAddress address)
         {
+            // Mono, unlike .NET, adds no DataContractSerializerOperationBehavior to the operations: add
+            // the one .NET has, unless the operation has a serializer or was replaced already.
+            if (operationDescription.Behaviors.Find<DataContractSerializerOperationBehavior>() == null &&
+                operationDescription.Behaviors.Find<XmlSerializerOperationBehavior>() == null &&
+                operationDescription.Behaviors.Find<SqlServerOperationBehavior>() == null)
+            {
+                operationDescription.Behaviors.Add(new DataContractSerializerOperationBehavior(operationDescription));
+            }
             IOperationBehavior innerBehavior = operationDescription.Behaviors.Remove<DataContractSerializerOperationBehavior>();
             if (innerBehavior == null)
             {

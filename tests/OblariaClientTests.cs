@@ -1,0 +1,29 @@
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Backend.Tests
+{
+    // Jobs 3 to 5 against the SQL Server and Cuentas stand-ins, through 003's App.config.
+    public class OblariaClientTests
+    {
+        [Fact]
+        public void ClientMainPrintsTheColumnsAndEveryRoute()
+        {
+            string client = Path.Combine(Path.GetDirectoryName(typeof(IStoredProcedures).Assembly.Location), "Oblaria.Client.exe");
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + client + "\"");
+            start.UseShellExecute = false;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.WriteLine();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Contains("RouteId,SoapActionUri,SoapToFile,Destination,", output);
+                Assert.Contains("1,urn:oblaria:ventas/Alta,ventas.xml,http://localhost:8081/ventas,", output);
+                Assert.Contains("3,urn:oblaria:stock/Consulta,stock.xml,http://localhost:8082/stock,", output);
+            }
+        }
+    }
+}
