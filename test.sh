@@ -13,7 +13,7 @@ started=()
 trap 'kill "${started[@]}" 2>/dev/null || true' EXIT
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe & started+=($!)
 sleep 3
-mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
+timeout 900 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
   tests/bin/Debug/net48/Backend.Tests.dll -noshadow -xml tests/bin/results.xml
 python3 - <<'PY'
 import xml.etree.ElementTree as ET

@@ -54,7 +54,7 @@ namespace Microsoft.ServiceModel.Samples
             // formatter exists by now, or the action or address is null, the
             // SqlServerParameterFormatter constructor throws ArgumentNullException.
             runtime.Formatter = new SqlServerParameterFormatter(description.Name, (runtime.SyncMethod ?? description.SyncMethod).GetParameters(), runtime.Formatter, 
-                runtime.Action, endpointAddress);
+                runtime.Action, endpointAddress) { ReturnType = description.SyncMethod.ReturnType };
         }
 
         public void ApplyDispatchBehavior(OperationDescription description, DispatchOperation runtime)

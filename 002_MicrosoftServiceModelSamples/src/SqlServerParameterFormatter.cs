@@ -27,6 +27,9 @@ namespace Microsoft.ServiceModel.Samples
 
         public SqlServerParameterFormatter() { }
 
+        // The operation's return type, which DeserializeReply follows.
+        public Type ReturnType { get; set; }
+
         public SqlServerParameterFormatter(string operationName, ParameterInfo[] parameterInfos, IClientMessageFormatter innerClientFormatter, string action, EndpointAddress address)
         {
             if (operationName == null) throw new ArgumentNullException("methodName");
@@ -67,7 +70,21 @@ namespace Microsoft.ServiceModel.Samples
 			{
 				// Names come from the signature and values from the argument array by position.
 				// GetItems(int id, string tag) called with (5, "x") yields SqlParameters id=5 and
-				// tag="x", so the array needs at least one entry per declared parameter.
+				// tag="x", so the array needs at least one entry per declared parameter. A message
+				// contract argument gives instead one parameter per member of its body.
+				if (item.ParameterType.IsDefined(typeof(MessageContractAttribute), false))
+				{
+					foreach (FieldInfo bodyMember in item.ParameterType.GetFields())
+					{
+						object body = bodyMember.GetValue(parameters[counter]);
+						foreach (FieldInfo member in bodyMember.FieldType.GetFields())
+						{
+							rParameters.Add(new SqlParameter(member.Name, member.GetValue(body)));
+						}
+					}
+					counter++;
+					continue;
+				}
 				rParameters.Add(new SqlParameter(item.Name, parameters[counter++]));
 			}
 			message.Properties.Add("sqlParameters", rParameters);
@@ -80,6 +97,16 @@ namespace Microsoft.ServiceModel.Samples
 			// If the property holds anything other than a SqlDataReader, "as" gives null and the
 			// container's Reader is null.
 			container.Reader = message.Properties["sqlReader"] as SqlDataReader;
+			// Mono takes no result from a void method, and a method whose result is a message
+			// contract, such as CreateMessage, gets an empty one. The reader stays with the channel.
+			if (ReturnType == typeof(void))
+			{
+				return null;
+			}
+			if (ReturnType != null && ReturnType.IsDefined(typeof(MessageContractAttribute), false))
+			{
+				return Activator.CreateInstance(ReturnType);
+			}
 			return container;
 		}
 

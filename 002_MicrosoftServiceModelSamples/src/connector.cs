@@ -160,6 +160,11 @@ namespace Microsoft.ServiceModel.Samples
             {
                 List<SqlParameter> parameters = 
                     message.Properties["sqlParameters"] as List<SqlParameter>;
+                // The connection takes one open reader at a time: the previous call's is closed.
+                if (reader != null)
+                {
+                    reader.Close();
+                }
                 command = connection.CreateCommand();
                 command.CommandType = System.Data.CommandType.StoredProcedure;
                 command.CommandText = message.Headers.Action;

@@ -102,6 +102,10 @@ namespace SqlServerStandIn
         // Runs sql with the parameters and writes its result sets; returns the rows it changed.
         public int Execute(string sql, List<KeyValuePair<string, object>> parameters, TokenWriter output, byte doneToken)
         {
+            if (sql.Trim().Length == 0)
+            {
+                return 0;
+            }
             lock (this)
             {
                 using (SqliteCommand command = connection.CreateCommand())
