@@ -12,6 +12,7 @@ dotnet build Backend.sln -v q -nologo
 started=()
 trap 'kill "${started[@]}" 2>/dev/null || true' EXIT
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe & started+=($!)
+sleep infinity | mono stubs/Cuentas/bin/Debug/net48/Cuentas.exe & started+=($! "$(jobs -p %%)")
 sleep 3
 timeout 900 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
   tests/bin/Debug/net48/Backend.Tests.dll -noshadow -xml tests/bin/results.xml

@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.IO;
+using System.ServiceModel;
+using Oblaria;
 using Xunit;
 
 namespace Backend.Tests
@@ -24,6 +26,27 @@ namespace Backend.Tests
                 Assert.Contains("1,urn:oblaria:ventas/Alta,ventas.xml,http://localhost:8081/ventas,", output);
                 Assert.Contains("3,urn:oblaria:stock/Consulta,stock.xml,http://localhost:8082/stock,", output);
             }
+        }
+
+        [Fact]
+        public void TransferMovesMoneyBetweenAccounts()
+        {
+            CuentasClient client = new CuentasClient();
+            decimal origen = client.Saldo("1001");
+            decimal destino = client.Saldo("1002");
+            client.Transferencia("1001", "1002", 100.25m);
+            Assert.Equal(origen - 100.25m, client.Saldo("1001"));
+            Assert.Equal(destino + 100.25m, client.Saldo("1002"));
+            client.Close();
+        }
+
+        [Fact]
+        public void UnknownAccountIsRefused()
+        {
+            CuentasClient client = new CuentasClient();
+            Assert.Throws<FaultException>(() => client.Saldo("9999"));
+            Assert.Throws<FaultException>(() => client.Transferencia("1001", "9999", 1m));
+            client.Abort();
         }
     }
 }
