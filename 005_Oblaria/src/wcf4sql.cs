@@ -1,6 +1,8 @@
 namespace Oblaria
 {
     using System;
+    using System.Collections;
+    using System.Linq;
     using System.Web;
     using System.Web.Services;
     using System.Data;
@@ -164,6 +166,20 @@ namespace Oblaria
                 }
             }
 
+            // Mono has already exported the contract's own operations (Nop) into a schema of this
+            // namespace; the procedure's element of the same name takes the place of that one.
+            foreach (XmlSchema schema in new ArrayList(exporter.GeneratedXmlSchemas.Schemas(WCF2SQLNamespace)))
+            {
+                foreach (XmlSchemaObject item in new ArrayList(schema.Items))
+                {
+                    XmlSchemaElement element = item as XmlSchemaElement;
+                    if (element != null && contractSchema.Items.Cast<XmlSchemaElement>().Any(procedureElement => procedureElement.Name == element.Name))
+                    {
+                        schema.Items.Remove(item);
+                    }
+                }
+                exporter.GeneratedXmlSchemas.Reprocess(schema);
+            }
             exporter.GeneratedXmlSchemas.Add(contractSchema);
         }
 

@@ -1,0 +1,42 @@
+/*
+ * The back end host: opens the services on localhost from App.config and waits for Enter.
+ */
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+
+namespace Backend
+{
+    class Host
+    {
+        static void Main()
+        {
+            ServiceHost storedProcedures = new ServiceHost(typeof(Oblaria.StoredProceduresService));
+            AddContractBehaviorAttributes(storedProcedures);
+            storedProcedures.Open();
+            foreach (ServiceEndpoint endpoint in storedProcedures.Description.Endpoints)
+            {
+                Console.WriteLine(endpoint.Address);
+            }
+            Console.WriteLine("Press <ENTER> to stop the services.");
+            Console.ReadLine();
+            storedProcedures.Close();
+        }
+
+        // Mono does not add the IContractBehavior attributes of a contract interface (wcf4sql) to
+        // the contract's behaviors, as .NET does, so they are added here.
+        static void AddContractBehaviorAttributes(ServiceHost host)
+        {
+            foreach (ServiceEndpoint endpoint in host.Description.Endpoints)
+            {
+                foreach (IContractBehavior behavior in endpoint.Contract.ContractType.GetCustomAttributes(typeof(IContractBehavior), true))
+                {
+                    if (!endpoint.Contract.Behaviors.Contains(behavior.GetType()))
+                    {
+                        endpoint.Contract.Behaviors.Add(behavior);
+                    }
+                }
+            }
+        }
+    }
+}
