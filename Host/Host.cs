@@ -11,16 +11,22 @@ namespace Backend
     {
         static void Main()
         {
-            ServiceHost storedProcedures = new ServiceHost(typeof(Oblaria.StoredProceduresService));
-            AddContractBehaviorAttributes(storedProcedures);
-            storedProcedures.Open();
-            foreach (ServiceEndpoint endpoint in storedProcedures.Description.Endpoints)
+            ServiceHost[] hosts = { new ServiceHost(typeof(Oblaria.StoredProceduresService)), new ServiceHost(typeof(ZenmeVan.LinqService)) };
+            foreach (ServiceHost host in hosts)
             {
-                Console.WriteLine(endpoint.Address);
+                AddContractBehaviorAttributes(host);
+                host.Open();
+                foreach (ServiceEndpoint endpoint in host.Description.Endpoints)
+                {
+                    Console.WriteLine(endpoint.Address);
+                }
             }
             Console.WriteLine("Press <ENTER> to stop the services.");
             Console.ReadLine();
-            storedProcedures.Close();
+            foreach (ServiceHost host in hosts)
+            {
+                host.Close();
+            }
         }
 
         // Mono does not add the IContractBehavior attributes of a contract interface (wcf4sql) to

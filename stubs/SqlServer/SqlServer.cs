@@ -85,6 +85,7 @@ namespace SqlServerStandIn
             sql = Regex.Replace(sql, @"\bN'", "'");
             sql = Regex.Replace(sql, @"scope_identity\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"@@ROWCOUNT", "changes()", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\r?\n\s*\r?\n(?=\s*(SELECT|INSERT|UPDATE|DELETE)\b)", ";\n", RegexOptions.IgnoreCase);
             return sql;
         }
 
@@ -336,6 +337,7 @@ namespace SqlServerStandIn
             }
             catch (Exception e)
             {
+                Console.Error.WriteLine(sql + "\n  " + e.Message);
                 output.Error(e.Message);
                 output.Done(rpc ? (byte)0xFE : done, 0x02, 0, 0);
             }
