@@ -3,6 +3,11 @@ using System.Data.Objects;
 using System.Data.Objects.DataClasses;
 using System.ComponentModel;
 using System.Xml.Serialization;
+using System.Data.Metadata.Edm;
+
+[assembly: EdmSchemaAttribute()]
+[assembly: EdmRelationshipAttribute("AdventureWorks", "FK_Product_ProductCategory_ProductCategoryID", "Category", RelationshipMultiplicity.ZeroOrOne, typeof(AdventureWorks.Category), "Product", RelationshipMultiplicity.Many, typeof(AdventureWorks.Product))]
+[assembly: EdmRelationshipAttribute("AdventureWorks", "FK_ProductCategory_ProductCategory_ParentProductCategoryID_ProductCategoryID", "ParentCategory", RelationshipMultiplicity.ZeroOrOne, typeof(AdventureWorks.Category), "ChildCategory", RelationshipMultiplicity.Many, typeof(AdventureWorks.Category))]
 
 namespace AdventureWorks
 {
