@@ -14,7 +14,7 @@ trap 'kill "${started[@]}" 2>/dev/null || true' EXIT
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe & started+=($!)
 sleep infinity | mono stubs/Cuentas/bin/Debug/net48/Cuentas.exe & started+=($! "$(jobs -p %%)")
 sleep infinity | mono Host/bin/Debug/net48/Host.exe & started+=($! "$(jobs -p %%)")
-for port in 1433 8090 8080; do
+for port in 1433 8090 8080 8088; do
   timeout 60 bash -c "until (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null; do sleep 1; done"
 done
 timeout 900 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \

@@ -2,6 +2,8 @@
  * The back end host: opens the services on localhost from App.config and waits for Enter.
  */
 using System;
+using System.Configuration;
+using System.Data.Services;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 
@@ -21,12 +23,19 @@ namespace Backend
                     Console.WriteLine(endpoint.Address);
                 }
             }
+            // Mono's System.Data.Entity carries none of its resources: the stand-in supplies them.
+            EntityResources.MissingResources.Supply();
+            DataServiceHost adventureWorks = new DataServiceHost(typeof(IntroDataServices.AdventureWorks),
+                new[] { new Uri(ConfigurationManager.AppSettings["AdventureWorks"]) });
+            adventureWorks.Open();
+            Console.WriteLine(ConfigurationManager.AppSettings["AdventureWorks"]);
             Console.WriteLine("Press <ENTER> to stop the services.");
             Console.ReadLine();
             foreach (ServiceHost host in hosts)
             {
                 host.Close();
             }
+            adventureWorks.Close();
         }
 
         // Mono does not add the IContractBehavior attributes of a contract interface (wcf4sql) to

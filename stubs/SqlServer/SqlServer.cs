@@ -85,8 +85,28 @@ namespace SqlServerStandIn
             sql = Regex.Replace(sql, @"\bN'", "'");
             sql = Regex.Replace(sql, @"scope_identity\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"@@ROWCOUNT", "changes()", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\r?\n\s*\r?\n(?=\s*(SELECT|INSERT|UPDATE|DELETE)\b)", ";\n", RegexOptions.IgnoreCase);
-            return sql;
+            sql = Regex.Replace(sql, @"\binsert\s+(?!into\b)", "INSERT INTO ", RegexOptions.IgnoreCase);
+            return SeparateStatements(sql);
+        }
+
+        // T-SQL needs no ';' between statements: one goes before each statement that starts a line
+        // outside parentheses, unless it goes on from a UNION.
+        static string SeparateStatements(string sql)
+        {
+            StringBuilder separated = new StringBuilder();
+            int depth = 0;
+            for (int i = 0; i < sql.Length; i++)
+            {
+                depth += sql[i] == '(' ? 1 : sql[i] == ')' ? -1 : 0;
+                if (sql[i] == '\n' && depth == 0 &&
+                    Regex.IsMatch(sql.Substring(i + 1), @"^\s*(SELECT|INSERT|UPDATE|DELETE)\b", RegexOptions.IgnoreCase) &&
+                    !Regex.IsMatch(separated.ToString(), @"(^|;|\bUNION(\s+ALL)?|\bEXCEPT|\bINTERSECT)\s*$", RegexOptions.IgnoreCase))
+                {
+                    separated.Append(';');
+                }
+                separated.Append(sql[i]);
+            }
+            return separated.ToString();
         }
 
         public string ProcedureBody(string name)
