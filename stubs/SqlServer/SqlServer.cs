@@ -82,7 +82,6 @@ namespace SqlServerStandIn
         static string Translate(string sql)
         {
             sql = Regex.Replace(sql, @"\b\w+\.(\w+)\.\*", "$1.*");
-            sql = Regex.Replace(sql, @"\bN'", "'");
             sql = Regex.Replace(sql, @"scope_identity\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"@@ROWCOUNT", "changes()", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\binsert\s+(?!into\b)", "INSERT INTO ", RegexOptions.IgnoreCase);
@@ -111,12 +110,15 @@ namespace SqlServerStandIn
 
         public string ProcedureBody(string name)
         {
-            using (SqliteCommand command = connection.CreateCommand())
+            lock (this)
             {
-                command.CommandText = "SELECT m.definition FROM sys.sql_modules m JOIN sys.all_objects o ON o.object_id = m.object_id " +
-                    "WHERE o.type = 'P' AND o.name = @name";
-                command.Parameters.Add(new SqliteParameter("@name", name));
-                return command.ExecuteScalar() as string;
+                using (SqliteCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = "SELECT m.definition FROM sys.sql_modules m JOIN sys.all_objects o ON o.object_id = m.object_id " +
+                        "WHERE o.type = 'P' AND o.name = @name";
+                    command.Parameters.Add(new SqliteParameter("@name", name));
+                    return command.ExecuteScalar() as string;
+                }
             }
         }
 
@@ -418,30 +420,21 @@ namespace SqlServerStandIn
             return bytes.Length < 8 ? (value << (64 - 8 * bytes.Length)) >> (64 - 8 * bytes.Length) : value;
         }
 
-        // A parameter's TYPE_INFO and value, as the value that SQLite is given.
+        // A parameter's TYPE_INFO and value, as the value that SQLite is given: the types that
+        // SqlClient sends for the callers' parameters.
         public object Value()
         {
             byte type = Byte();
             switch (type)
             {
-                case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24: case 0x28:
+                case 0x26: case 0x68: case 0x6F:
                     {
-                        if (type != 0x28) Byte();
+                        Byte();
                         int length = Byte();
                         if (length == 0) return null;
                         byte[] bytes = Bytes(length);
-                        if (type == 0x6D) return length == 4 ? BitConverter.ToSingle(bytes, 0) : BitConverter.ToDouble(bytes, 0);
-                        if (type == 0x24) return new Guid(bytes).ToString();
-                        if (type == 0x6E) return (length == 4 ? Integer(bytes) : (Integer(new byte[] { bytes[4], bytes[5], bytes[6], bytes[7], bytes[0], bytes[1], bytes[2], bytes[3] }))) / 10000m;
-                        if (type == 0x28) return Date(new DateTime(1, 1, 1).AddDays(Integer(bytes) & 0xFFFFFF));
-                        if (type == 0x6F)
-                        {
-                            DateTime baseDate = new DateTime(1900, 1, 1);
-                            return length == 4
-                                ? Date(baseDate.AddDays(BitConverter.ToUInt16(bytes, 0)).AddMinutes(BitConverter.ToUInt16(bytes, 2)))
-                                : Date(baseDate.AddDays(BitConverter.ToInt32(bytes, 0)).AddMilliseconds(BitConverter.ToUInt32(bytes, 4) * 10 / 3.0));
-                        }
-                        return Integer(bytes);
+                        if (type != 0x6F) return Integer(bytes);
+                        return Date(new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(bytes, 0)).AddMilliseconds(BitConverter.ToUInt32(bytes, 4) * 10 / 3.0));
                     }
                 case 0x6A: case 0x6C:
                     {
@@ -451,27 +444,22 @@ namespace SqlServerStandIn
                         if (length == 0) return null;
                         int sign = Byte();
                         byte[] magnitude = Bytes(length - 1);
-                        decimal value = new decimal(BitConverter.ToInt32(magnitude, 0), length > 5 ? BitConverter.ToInt32(magnitude, 4) : 0,
+                        return new decimal(BitConverter.ToInt32(magnitude, 0), length > 5 ? BitConverter.ToInt32(magnitude, 4) : 0,
                             length > 9 ? BitConverter.ToInt32(magnitude, 8) : 0, sign == 0, (byte)scale);
-                        return value;
                     }
-                case 0x29: case 0x2A:
+                case 0x2A:
                     {
                         int scale = Byte();
                         int length = Byte();
                         if (length == 0) return null;
-                        byte[] bytes = Bytes(length);
-                        int timeLength = type == 0x29 ? length : length - 3;
-                        byte[] timeBytes = new byte[timeLength];
-                        Array.Copy(bytes, timeBytes, timeLength);
-                        TimeSpan time = TimeSpan.FromTicks(Integer(Pad(timeBytes)) * (long)Math.Pow(10, 7 - scale));
-                        if (type == 0x29) return time.ToString();
-                        return Date(new DateTime(1, 1, 1).AddDays(Integer(new byte[] { bytes[timeLength], bytes[timeLength + 1], bytes[timeLength + 2], 0 })).Add(time));
+                        byte[] time = Bytes(length - 3);
+                        byte[] date = Bytes(3);
+                        return Date(new DateTime(1, 1, 1).AddDays(Integer(Pad(date))).AddTicks(Integer(Pad(time)) * (long)Math.Pow(10, 7 - scale)));
                     }
-                case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD:
+                case 0xE7: case 0xEF: case 0xA5: case 0xAD:
                     {
                         int maximum = UShort();
-                        if (type != 0xA5 && type != 0xAD) Bytes(5);
+                        if (type == 0xE7 || type == 0xEF) Bytes(5);
                         byte[] bytes;
                         if (maximum == 0xFFFF)
                         {
@@ -488,8 +476,7 @@ namespace SqlServerStandIn
                             if (length == 0xFFFF) return null;
                             bytes = Bytes(length);
                         }
-                        if (type == 0xA5 || type == 0xAD) return bytes;
-                        return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(bytes) : Encoding.GetEncoding(1252).GetString(bytes);
+                        return type == 0xE7 || type == 0xEF ? (object)Encoding.Unicode.GetString(bytes) : bytes;
                     }
                 default:
                     throw new NotSupportedException("TDS parameter type 0x" + type.ToString("X2"));
