@@ -6,9 +6,9 @@
 set -euo pipefail
 REALM=BACKEND.LOCAL
 PASSWORD=stand-in
-if ! command -v krb5kdc >/dev/null || ! command -v kinit >/dev/null; then
+if ! command -v krb5kdc >/dev/null || ! command -v kadmin.local >/dev/null || ! command -v kinit >/dev/null; then
   apt-get update
-  DEBIAN_FRONTEND=noninteractive apt-get install -y krb5-kdc krb5-user
+  DEBIAN_FRONTEND=noninteractive apt-get install -y krb5-kdc krb5-admin-server krb5-user
 fi
 if ! grep -q "$REALM" /etc/krb5.conf 2>/dev/null; then
   cat > /etc/krb5.conf <<CONF
