@@ -1,9 +1,10 @@
 /*
  * Turns a client call into a message for the sqlserver transport, and turns the reply back into a
  * result. SerializeRequest pairs each declared method parameter with the argument at the same
- * position and stores the resulting SqlParameter list in the message property "sqlParameters".
- * DeserializeReply takes the "sqlReader" property from the reply and wraps it in a
- * DataReaderContainer, which becomes the call's return value.
+ * position (a message contract argument gives the members of its body) and stores the resulting
+ * SqlParameter list in the message property "sqlParameters". DeserializeReply takes the "sqlReader"
+ * property from the reply and wraps it in a DataReaderContainer, which becomes the call's return
+ * value; a void method returns nothing and a message contract result is an empty one.
  */
 using System;
 using System.ServiceModel;
