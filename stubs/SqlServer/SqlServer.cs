@@ -558,18 +558,17 @@ namespace SqlServerStandIn
         }
 
         // A column's TDS type, from its declared SQLite type or else from its values.
-        enum Kind { Int, Bit, Text, Date, Decimal, Float, Binary }
+        enum Kind { Int, Bit, Text, Date, Decimal, Binary }
 
         static Kind KindOf(string declared, List<object[]> rows, int column, out int size)
         {
             declared = declared.ToUpperInvariant();
             size = declared.Contains("TINYINT") ? 1 : declared.Contains("SMALLINT") ? 2 : declared.Contains("BIGINT") ? 8 : 4;
             if (declared.Contains("INT")) return Kind.Int;
-            if (declared.Contains("BIT") || declared.Contains("BOOL")) return Kind.Bit;
+            if (declared.Contains("BIT")) return Kind.Bit;
             if (declared.Contains("CHAR") || declared.Contains("TEXT") || declared.Contains("SYSNAME")) return Kind.Text;
             if (declared.Contains("DATE")) return Kind.Date;
             if (declared.Contains("DEC") || declared.Contains("NUM") || declared.Contains("MONEY")) return Kind.Decimal;
-            if (declared.Contains("REAL") || declared.Contains("FLOA") || declared.Contains("DOUB")) return Kind.Float;
             if (declared.Contains("BIN") || declared.Contains("BLOB") || declared.Contains("IMAGE") || declared.Contains("ROWVERSION") || declared.Contains("TIMESTAMP")) return Kind.Binary;
             if (declared.Length > 0) return Kind.Text;
             Kind kind = Kind.Int;
@@ -578,7 +577,6 @@ namespace SqlServerStandIn
                 object value = row[column];
                 if (value is DBNull) continue;
                 if (value is long && ((long)value > int.MaxValue || (long)value < int.MinValue)) size = 8;
-                else if (value is double || value is float) return Kind.Float;
                 else if (value is decimal) return Kind.Decimal;
                 else if (value is byte[]) return Kind.Binary;
                 else if (value is DateTime) return Kind.Date;
@@ -613,7 +611,6 @@ namespace SqlServerStandIn
                     case Kind.Text: Byte(0xE7); UShort(0xFFFF); Bytes(Collation); break;
                     case Kind.Date: Byte(0x6F); Byte(8); break;
                     case Kind.Decimal: Byte(0x6A); Byte(17); Byte(38); Byte(4); break;
-                    case Kind.Float: Byte(0x6D); Byte(8); break;
                     case Kind.Binary: Byte(0xA5); UShort(0xFFFF); break;
                 }
                 Text(reader.GetName(i), false);
@@ -657,10 +654,6 @@ namespace SqlServerStandIn
                     int[] bits = decimal.GetBits(Math.Abs(scaled));
                     Byte((byte)(scaled < 0 ? 0 : 1));
                     Int(bits[0]); Int(bits[1]); Int(bits[2]); Int(0);
-                    break;
-                case Kind.Float:
-                    Byte((byte)(isNull ? 0 : 8));
-                    if (!isNull) Bytes(BitConverter.GetBytes(Convert.ToDouble(value, CultureInfo.InvariantCulture)));
                     break;
                 default:
                     if (isNull)
