@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.ServiceModel;
@@ -41,6 +42,8 @@ namespace Backend.Tests
             int limit = 2;
             Assert.Equal(new[] { 1, 2 }, Service().GetFilteredRegions(Serialize(r => r.RegionID <= limit)).Select(r => r.RegionID).OrderBy(id => id));
             Assert.Equal(new[] { 3 }, Service().GetFilteredRegions(Serialize(r => r.RegionDescription.StartsWith("North"))).Select(r => r.RegionID));
+            // The filter is the client's: another type's method is refused before the query runs it.
+            Assert.ThrowsAny<FaultException>(() => Service().GetFilteredRegions(Serialize(r => r.RegionDescription.StartsWith(Path.GetTempPath()))));
         }
 
         [Fact]

@@ -3,7 +3,9 @@ namespace ExpressionSerializer
     #region
 
     using System;
+    using System.Collections;
     using System.Collections.Generic;
+    using System.ComponentModel;
     using System.Globalization;
     using System.Linq;
     using System.Linq.Expressions;
@@ -152,10 +154,10 @@ namespace ExpressionSerializer
                 ParameterInfo[] pi;
                 if (((MethodInfo)method).IsGenericMethod)
                 {
-                    pi = ((MethodInfo)method).GetParameters();
+                    pi = ((MethodInfo)method).GetGenericMethodDefinition().GetParameters();
                     for (int i = 0; i < pi.Length; i++)
                     {
-                        uniqueName += "T" + i + ", ";
+                        uniqueName += pi[i].ParameterType + ", ";
                     }
                 }
                 else
@@ -217,12 +219,12 @@ namespace ExpressionSerializer
 
         public static void ToXml(this MemberExpression memExpr, XmlWriter writer)
         {
-            if (GetLastExpressionTreeLeaf(memExpr) is ConstantExpression)
+            if (memExpr.Expression == null || GetLastExpressionTreeLeaf(memExpr) is ConstantExpression)
             {
                 var lambda = Expression.Lambda(memExpr);
 
                 var result = lambda.Compile().DynamicInvoke();
-                Serialize(Expression.Constant(result, result.GetType()), writer);
+                Serialize(Expression.Constant(result, memExpr.Type), writer);
             }
             else
             {
@@ -282,6 +284,12 @@ namespace ExpressionSerializer
                 ExpressionTreeSerializerConstants.Expression.NodeType, binExpr.NodeType.ToString());
             writer.WriteAttributeString(
                 ExpressionTreeSerializerConstants.Expression.Type, binExpr.Type.AssemblyQualifiedName);
+            if (binExpr.Method != null)
+            {
+                writer.WriteAttributeString(
+                    ExpressionTreeSerializerConstants.MethodCallExpression.MethodType, binExpr.Method.ReflectedType.AssemblyQualifiedName);
+                writer.WriteAttributeString(ExpressionTreeSerializerConstants.MethodCallExpression.MethodName, UniqueName(binExpr.Method));
+            }
             
             writer.WriteStartElement(ExpressionTreeSerializerConstants.BinaryExpression.Left);
             Serialize(binExpr.Left, writer);
@@ -297,9 +305,13 @@ namespace ExpressionSerializer
         public static void ToXml(this ConstantExpression consExpr, XmlWriter writer)
         {
             writer.WriteStartElement(ExpressionTreeSerializerConstants.Constant.Name);
-            writer.WriteAttributeString(ExpressionTreeSerializerConstants.Constant.Value, Convert.ToString(consExpr.Value, CultureInfo.InvariantCulture));
+            if (consExpr.Value != null)
+                writer.WriteAttributeString(ExpressionTreeSerializerConstants.Constant.Value, Convert.ToString(consExpr.Value, CultureInfo.InvariantCulture));
             writer.WriteAttributeString(
                 ExpressionTreeSerializerConstants.Parameter.Type, consExpr.Type.AssemblyQualifiedName);
+            if (consExpr.Value is IEnumerable && !(consExpr.Value is string))
+                foreach (object item in (IEnumerable)consExpr.Value)
+                    ToXml(Expression.Constant(item), writer);
             writer.WriteEndElement();
         }
 
@@ -371,6 +383,10 @@ namespace ExpressionSerializer
                 var exp = (MemberExpression)expression;
                 ToXml(exp, writer);
             }
+            else
+            {
+                throw new NotSupportedException("The " + expression.NodeType + " expression cannot be serialized.");
+            }
         }
 
         private static Expression GetLastExpressionTreeLeaf(Expression expression)
@@ -400,6 +416,8 @@ namespace ExpressionSerializer
                 return GetLastExpressionTreeLeaf(condition.IfTrue);
 
             var call = expression as MethodCallExpression;
+            if (call != null && call.Object != null)
+                return GetLastExpressionTreeLeaf(call.Object);
             if (call != null)
                 foreach (var argument in call.Arguments)
                     return GetLastExpressionTreeLeaf(argument);
@@ -532,12 +550,22 @@ namespace ExpressionSerializer
             ExpressionType nodeType = ExpressionType.Add;
             Expression left = null;
             Expression right = null;
+            MethodInfo method = null;
             
             if (reader.MoveToAttribute(ExpressionTreeSerializerConstants.Expression.NodeType))
                 nodeType = (ExpressionType)Enum.Parse(
                     typeof(ExpressionType), reader.Value);
             
             reader.MoveToAttribute(ExpressionTreeSerializerConstants.Expression.Type);
+
+            if (reader.MoveToAttribute(ExpressionTreeSerializerConstants.MethodCallExpression.MethodType))
+            {
+                var methodType = Type.GetType(reader.Value);
+                reader.MoveToAttribute(ExpressionTreeSerializerConstants.MethodCallExpression.MethodName);
+                var methodName = reader.Value;
+                method = (MethodInfo)methodType.GetMembers().First(
+                    met => string.Compare(ExpressionTreeSerializer.UniqueName(met), methodName, StringComparison.Ordinal) == 0);
+            }
 
             reader.Read();
             left = DeserializeExpression(reader, context);
@@ -546,7 +574,7 @@ namespace ExpressionSerializer
             right = DeserializeExpression(reader, context);
 
             reader.Read();
-            return Expression.MakeBinary(nodeType, left, right);
+            return Expression.MakeBinary(nodeType, left, right, false, method);
         }
 
         private static MemberExpression DeserializeMemberExpression(
@@ -620,10 +648,28 @@ namespace ExpressionSerializer
             if (reader.MoveToAttribute(ExpressionTreeSerializerConstants.Parameter.Type))
                 type = System.Type.GetType(reader.Value);
 
+            reader.MoveToElement();
+            var hasItems = !reader.IsEmptyElement;
             reader.Read();
+            var items = new ArrayList();
+            while (hasItems && reader.NodeType == XmlNodeType.Element)
+                items.Add(DeserializeConstantExpression(reader).Value);
+            if (hasItems)
+                reader.Read();
+
+            if (val == null)
+                return Expression.Constant(null, type);
+            if (typeof(IEnumerable).IsAssignableFrom(type) && type != typeof(string))
+            {
+                var array = Array.CreateInstance(type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0], items.Count);
+                items.CopyTo(array);
+                return Expression.Constant(type.IsInstanceOfType(array) ? array : Activator.CreateInstance(type, array), type);
+            }
             return
               Expression.Constant(
-                Convert.ChangeType(val, type, CultureInfo.InvariantCulture),
+                type.IsEnum || !typeof(IConvertible).IsAssignableFrom(type)
+                    ? TypeDescriptor.GetConverter(type).ConvertFromInvariantString(val)
+                    : Convert.ChangeType(val, type, CultureInfo.InvariantCulture),
                 type);
         }
 

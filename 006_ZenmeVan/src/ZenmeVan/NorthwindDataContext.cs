@@ -311,6 +311,10 @@ namespace ZenmeVan
 				{
 					this.SendPropertyChanging();
 					this._Region.Entity = value;
+					if ((value != null))
+					{
+						this._RegionID = value.RegionID;
+					}
 					this.SendPropertyChanged("Region");
 				}
 			}
