@@ -55,6 +55,9 @@ namespace Backend.Tests
                     "<StandardCost>13.08</StandardCost><ListPrice>34.99</ListPrice><SellStartDate>2007-07-01T00:00:00</SellStartDate></Product>"));
                 Assert.Equal(name, (string)Get("Categories(" + (int)category.Element("CategoryID") + ")").Element("Name"));
                 Assert.Equal(34.99m, (decimal)Get("Products(" + (int)product.Element("ProductID") + ")").Element("ListPrice"));
+                // The sets take reads and new entities; a delete is forbidden.
+                WebException refused = Assert.Throws<WebException>(() => web.UploadString(Service + "Categories(" + (int)category.Element("CategoryID") + ")", "DELETE", ""));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response).StatusCode);
             }
         }
     }

@@ -4,7 +4,8 @@
  * class DataService<T> over an Entity Framework ObjectContext T, its configuration of entity-set
  * rights, and a host. Entities go as plain XML of their scalar properties: GET of a set, of one
  * entity by key and of a navigation property, POST of a new entity into a set (AddTo<Set> and
- * SaveChanges); a set that is not configured, or a key or property that does not exist, is 404.
+ * SaveChanges); a set that is not configured, or a key or property that does not exist, is 404. A
+ * request that the set's rights do not grant is 403; other verbs that they grant are not served (501).
  */
 using System;
 using System.Collections;
@@ -24,9 +25,12 @@ using System.Xml.Linq;
 
 namespace System.Data.Services
 {
+    [Flags]
     public enum EntitySetRights
     {
         None = 0,
+        AllRead = 3,
+        WriteAppend = 4,
         All = 63
     }
 
@@ -59,6 +63,14 @@ namespace System.Data.Services
             if (!request.Success || !configuration.Rights.TryGetValue(request.Groups[1].Value, out rights) || rights == EntitySetRights.None)
             {
                 Respond(http, HttpStatusCode.NotFound, null);
+                return;
+            }
+            string verb = http.Request.HttpMethod;
+            EntitySetRights needed = verb == "GET" ? EntitySetRights.AllRead : verb == "POST" ? EntitySetRights.WriteAppend
+                : EntitySetRights.All & ~(EntitySetRights.AllRead | EntitySetRights.WriteAppend);
+            if ((rights & needed) == 0 || (verb != "GET" && verb != "POST"))
+            {
+                Respond(http, (rights & needed) == 0 ? HttpStatusCode.Forbidden : HttpStatusCode.NotImplemented, null);
                 return;
             }
             using (ObjectContext context = (ObjectContext)(object)Activator.CreateInstance<T>())

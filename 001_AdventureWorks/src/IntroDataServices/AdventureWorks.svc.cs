@@ -11,8 +11,8 @@ namespace IntroDataServices
 	{
 		public static void InitializeService(IDataServiceConfiguration config)
 		{
-			config.SetEntitySetAccessRule("Categories", EntitySetRights.All);
-			config.SetEntitySetAccessRule("Products", EntitySetRights.All);
+			config.SetEntitySetAccessRule("Categories", EntitySetRights.AllRead | EntitySetRights.WriteAppend);
+			config.SetEntitySetAccessRule("Products", EntitySetRights.AllRead | EntitySetRights.WriteAppend);
 		}
 	}
 }
