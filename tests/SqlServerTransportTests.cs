@@ -63,7 +63,8 @@ namespace Backend.Tests
             IChannelFactory<IRequestChannel> factory = new SampleProfileSqlServerBinding().BuildChannelFactory<IRequestChannel>();
             factory.Open();
             IRequestChannel channel = factory.CreateChannel(Dispach);
-            channel.Open();
+            // Opened the asynchronous way; the synchronous one is the proxies' (jobs 3 and 4).
+            channel.EndOpen(channel.BeginOpen(null, null));
             Message request = Message.CreateMessage(MessageVersion.Default, "NoSuchProcedure");
             request.Properties.Add("sqlParameters", new List<SqlParameter>());
             SqlException error = Assert.Throws<SqlException>(() => channel.Request(request));

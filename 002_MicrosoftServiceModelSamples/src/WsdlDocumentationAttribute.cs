@@ -2,12 +2,14 @@
  * Builds the service metadata for the stored-procedure contract from the database catalogue.
  * ExportContract reads every user procedure parameter, ordered by procedure. For each new
  * procedure it adds a port-type operation, input and output messages and matching schema elements,
- * and each parameter row becomes an element in the input element's sequence. ExportEndpoint adds a
- * port, a SOAP binding and one binding operation to the first generated WSDL document. Of the
+ * and each parameter row becomes an element in the input element's sequence, or in the output
+ * element's for an output parameter. ExportEndpoint adds a port, a SOAP binding and a binding
+ * operation for each port-type operation to the first generated WSDL document. Of the
  * contract-behavior methods, only ApplyDispatchBehavior does anything: it stores the description.
  */
 using System;
 using System.ComponentModel;
+using System.Linq;
 
 using System.Xml;
 using System.Xml.Serialization;
@@ -126,7 +128,7 @@ namespace Microsoft.ServiceModel.Samples
                             xmlParameter.Name = reader.GetString(3).Substring(1);
 
                             // The type id is read by column name and mapped to an XSD type. The
-                            // string, binary and "any" cases may be nil and the rest may not; an
+                            // string, binary and "anyType" cases may be nil and the rest may not; an
                             // id not listed leaves the element with no type.
                             byte sqlType = reader.GetByte(reader.GetOrdinal("system_type_id"));
                             switch (sqlType)
@@ -145,7 +147,7 @@ namespace Microsoft.ServiceModel.Samples
                                     xmlParameter.IsNillable = false;
                                     break;
                                 case 0x30:
-                                    xmlParameter.SchemaTypeName = new XmlQualifiedName("byte", xsd);
+                                    xmlParameter.SchemaTypeName = new XmlQualifiedName("unsignedByte", xsd);
                                     xmlParameter.IsNillable = false;
                                     break;
                                 case 0x68:
@@ -156,8 +158,8 @@ namespace Microsoft.ServiceModel.Samples
                                     xmlParameter.SchemaTypeName = new XmlQualifiedName("short", xsd);
                                     xmlParameter.IsNillable = false;
                                     break;
-                                case 0x8d:
-                                    xmlParameter.SchemaTypeName = new XmlQualifiedName("any", xsd);
+                                case 0xf1:
+                                    xmlParameter.SchemaTypeName = new XmlQualifiedName("anyType", xsd);
                                     xmlParameter.IsNillable = true;
                                     break;
                                 case 0x23:
@@ -176,9 +178,9 @@ namespace Microsoft.ServiceModel.Samples
                                     xmlParameter.IsNillable = true;
                                     break;
                             }
-                            // Every parameter row goes into the input sequence, so each
-                            // procedure's Response element keeps an empty sequence.
-                            parameterType.Items.Add(xmlParameter);
+                            // An output parameter goes into the Response element's sequence, the
+                            // others into the input sequence.
+                            (reader.GetBoolean(reader.GetOrdinal("is_output")) ? parameterTypeOut : parameterType).Items.Add(xmlParameter);
                         }
                     }
                     finally
@@ -234,9 +236,15 @@ namespace Microsoft.ServiceModel.Samples
             binding.Extensions.Add(soapBinding);
             sd.Bindings.Add(binding);
 
-            // Adds a single binding operation, whose SOAP action is the service prefix followed by
-            // this name.
-            CreateBindingOperation(binding, "dg");
+            // Adds a binding operation for each operation name of the contract's port type, whose
+            // SOAP action is the service prefix followed by that name.
+            foreach (Operation operation in exporter.GeneratedWsdlDocuments.GetPortType(binding.Type).Operations)
+            {
+                if (!binding.Operations.Cast<OperationBinding>().Any(bound => bound.Name == operation.Name))
+                {
+                    CreateBindingOperation(binding, operation.Name);
+                }
+            }
 
         }
 
@@ -369,7 +377,7 @@ namespace Microsoft.ServiceModel.Samples
             // Keeps the description handed in on the service side. This is the only
             // contract-behavior method with an effect.
             contractDescription = description;
-            System.Diagnostics.Debug.WriteLine("Added the {0} contract description to exporter.", description.Name);
+            System.Diagnostics.Debug.WriteLine(string.Format("Kept the {0} contract description.", description.Name));
         }
 
         public void Validate(ContractDescription description, ServiceEndpoint endpoint)

@@ -100,6 +100,7 @@ namespace Microsoft.ServiceModel.Samples
 
         protected override IAsyncResult OnBeginOpen(TimeSpan timeout, AsyncCallback callback, object state)
         {
+            OnOpen(timeout);
             return new CompletedAsyncResult(callback, state);
         }
 
