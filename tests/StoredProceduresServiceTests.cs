@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
@@ -73,7 +76,47 @@ namespace Backend.Tests
 
             XElement port = metadata.SelectMany(d => d.Descendants(Wsdl + "port")).Single(p => (string)p.Attribute("name") == "sqlserver_IStoredProcedures");
             Assert.Equal("tns:sqlserver_IStoredProcedures", (string)port.Attribute("binding"));
-            Assert.Single(metadata.SelectMany(d => d.Descendants(Wsdl + "binding")), b => (string)b.Attribute("name") == "sqlserver_IStoredProcedures");
+            XElement binding = metadata.SelectMany(d => d.Descendants(Wsdl + "binding")).Single(b => (string)b.Attribute("name") == "sqlserver_IStoredProcedures");
+            Assert.Equal(operations.Distinct().OrderBy(o => o), binding.Elements(Wsdl + "operation").Select(o => (string)o.Attribute("name")).OrderBy(o => o));
+        }
+
+        static void Catalogue(string sql)
+        {
+            using (SqlConnection connection = new SqlConnection(@"Data Source=localhost\sqlexpress;Initial Catalog=Dispach;Integrated Security=sspi"))
+            using (SqlCommand command = new SqlCommand(sql, connection))
+            {
+                connection.Open();
+                command.Parameters.AddWithValue("@id", 900);
+                command.ExecuteNonQuery();
+            }
+        }
+
+        // The host's WSDL is made once, so a procedure added for this case is exported here, as the host does.
+        [Fact]
+        public void XmlParameterIsTypedAndOutputParameterIsInTheResponse()
+        {
+            Catalogue("INSERT INTO sys.all_objects VALUES (@id, 'StoreDocument', 'P', 0, '2026-01-01'); " +
+                "INSERT INTO sys.all_parameters VALUES (@id, '@Document', 1, 241, -1, 0), (@id, '@DocumentId', 2, 56, 4, 1);");
+            try
+            {
+                ContractDescription contract = ContractDescription.GetContract(typeof(Oblaria.IStoredProcedures));
+                contract.Behaviors.Add(new Oblaria.wcf4sql());
+                WsdlExporter exporter = new WsdlExporter();
+                exporter.ExportEndpoint(new ServiceEndpoint(contract, new BasicHttpBinding(), new EndpointAddress(Address)));
+                List<XDocument> schemas = new List<XDocument>();
+                foreach (System.Xml.Schema.XmlSchema schema in exporter.GeneratedXmlSchemas.Schemas("urn:oblaria:wcf2sql"))
+                {
+                    StringWriter text = new StringWriter();
+                    schema.Write(text);
+                    schemas.Add(XDocument.Parse(text.ToString()));
+                }
+                Assert.Equal(new Dictionary<string, string> { { "Document", "xs:anyType" } }, Parameters(schemas, "StoreDocument"));
+                Assert.Equal(new Dictionary<string, string> { { "DocumentId", "xs:int" } }, Parameters(schemas, "StoreDocumentResponse"));
+            }
+            finally
+            {
+                Catalogue("DELETE FROM sys.all_parameters WHERE object_id = @id; DELETE FROM sys.all_objects WHERE object_id = @id;");
+            }
         }
 
         [Fact]

@@ -34,7 +34,10 @@ namespace Oblaria
 
         public void ExportContract(WsdlExporter exporter, WsdlContractConversionContext context)
         {
-            Debugger.Break();
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
             XmlSchema contractSchema = new XmlSchema();
             contractSchema.ElementFormDefault = XmlSchemaForm.Qualified;
             contractSchema.TargetNamespace = WCF2SQLNamespace;
@@ -140,7 +143,7 @@ namespace Oblaria
                                         element.IsNillable = false;
                                         break;
                                     case 48:    // tinyint
-                                        element.SchemaTypeName = new XmlQualifiedName("byte", XSDNamespace);
+                                        element.SchemaTypeName = new XmlQualifiedName("unsignedByte", XSDNamespace);
                                         element.IsNillable = false;
                                         break;
                                     case 104:   // bit
@@ -152,14 +155,14 @@ namespace Oblaria
                                         element.SchemaTypeName = new XmlQualifiedName("short", XSDNamespace);
                                         element.IsNillable = false;
                                         break;
-                                    case 141:   // xml
-                                        element.SchemaTypeName = new XmlQualifiedName("any", XSDNamespace);
+                                    case 241:   // xml
+                                        element.SchemaTypeName = new XmlQualifiedName("anyType", XSDNamespace);
                                         element.IsNillable = true;
                                         break;
                                     default:
                                         break;
                                 }
-                                inputParameters.Items.Add(element);
+                                (rs.GetBoolean(rs.GetOrdinal("is_output")) ? outputParameters : inputParameters).Items.Add(element);
                             }
                         }
                     }
@@ -211,7 +214,13 @@ namespace Oblaria
             binding.Extensions.Add(soapBinding);
 
             wsdl.Bindings.Add(binding);
-            CreateBindingOperation(binding, "dg");
+            foreach (Operation operation in exporter.GeneratedWsdlDocuments.GetPortType(binding.Type).Operations)
+            {
+                if (!binding.Operations.Cast<OperationBinding>().Any(bound => bound.Name == operation.Name))
+                {
+                    CreateBindingOperation(binding, operation.Name);
+                }
+            }
         }
 
         private Operation CreatePortTypeOperation(WsdlContractConversionContext context, XmlSchema schema, string operationName)
