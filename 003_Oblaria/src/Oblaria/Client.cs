@@ -14,25 +14,34 @@ namespace Oblaria
             UpdateFactoryFormatter(wcfClientFactory);
             IStoredProcedures consumerProxy = wcfClientFactory.CreateChannel();
 
-            using (DataReaderContainer drc = consumerProxy.GetAllRoutes())
+            try
             {
-                for (int f = 0; f < drc.Reader.FieldCount; f++)
-                {
-                    Console.Write(drc.Reader.GetName(f));
-                    Console.Write(",");
-                }
-                Console.WriteLine();
-                while (drc.Reader.Read())
+                using (DataReaderContainer drc = consumerProxy.GetAllRoutes())
                 {
                     for (int f = 0; f < drc.Reader.FieldCount; f++)
                     {
-                        Console.Write(drc.Reader.GetValue(f));
+                        Console.Write(drc.Reader.GetName(f));
                         Console.Write(",");
                     }
                     Console.WriteLine();
+                    while (drc.Reader.Read())
+                    {
+                        for (int f = 0; f < drc.Reader.FieldCount; f++)
+                        {
+                            Console.Write(drc.Reader.GetValue(f));
+                            Console.Write(",");
+                        }
+                        Console.WriteLine();
+                    }
                 }
+                ((IClientChannel)consumerProxy).Close();
+                wcfClientFactory.Close();
             }
-            ((IClientChannel)consumerProxy).Close();
+            catch
+            {
+                wcfClientFactory.Abort();
+                throw;
+            }
 
             Console.WriteLine();
             Console.WriteLine("Press <ENTER> to terminate client.");
@@ -68,6 +77,7 @@ namespace Oblaria
                     {
                         throw new System.InvalidOperationException("Could not find DataContractFormatter or XmlSerializer on the contract");
                     }
+                    return;
                 }
             }
             SqlServerOperationBehavior behavior = new SqlServerOperationBehavior(address);
