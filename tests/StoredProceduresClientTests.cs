@@ -36,7 +36,7 @@ namespace Backend.Tests
         }
 
         // Reads one value back from the SQL Server stand-in.
-        static object Scalar(string sql, string name)
+        internal static object Scalar(string sql, string name)
         {
             using (SqlConnection connection = new SqlConnection(@"Data Source=localhost\sqlexpress;Initial Catalog=Dispach;Integrated Security=sspi"))
             using (SqlCommand command = new SqlCommand(sql, connection))

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -80,23 +79,12 @@ namespace Backend.Tests
             Assert.Equal(operations.Distinct().OrderBy(o => o), binding.Elements(Wsdl + "operation").Select(o => (string)o.Attribute("name")).OrderBy(o => o));
         }
 
-        static void Catalogue(string sql)
-        {
-            using (SqlConnection connection = new SqlConnection(@"Data Source=localhost\sqlexpress;Initial Catalog=Dispach;Integrated Security=sspi"))
-            using (SqlCommand command = new SqlCommand(sql, connection))
-            {
-                connection.Open();
-                command.Parameters.AddWithValue("@id", 900);
-                command.ExecuteNonQuery();
-            }
-        }
-
         // The host's WSDL is made once, so a procedure added for this case is exported here, as the host does.
         [Fact]
         public void XmlParameterIsTypedAndOutputParameterIsInTheResponse()
         {
-            Catalogue("INSERT INTO sys.all_objects VALUES (@id, 'StoreDocument', 'P', 0, '2026-01-01'); " +
-                "INSERT INTO sys.all_parameters VALUES (@id, '@Document', 1, 241, -1, 0), (@id, '@DocumentId', 2, 56, 4, 1);");
+            StoredProceduresClientTests.Scalar("INSERT INTO sys.all_objects VALUES (900, @name, 'P', 0, '2026-01-01'); " +
+                "INSERT INTO sys.all_parameters VALUES (900, '@Document', 1, 241, -1, 0), (900, '@DocumentId', 2, 56, 4, 1);", "StoreDocument");
             try
             {
                 ContractDescription contract = ContractDescription.GetContract(typeof(Oblaria.IStoredProcedures));
@@ -115,7 +103,7 @@ namespace Backend.Tests
             }
             finally
             {
-                Catalogue("DELETE FROM sys.all_parameters WHERE object_id = @id; DELETE FROM sys.all_objects WHERE object_id = @id;");
+                StoredProceduresClientTests.Scalar("DELETE FROM sys.all_parameters WHERE object_id = 900; DELETE FROM sys.all_objects WHERE name = @name;", "StoreDocument");
             }
         }
 
