@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The rules of 002's sqlserver transport that jobs 3 and 4 rest on.
+    // The rules of the sqlserver transport (MicrosoftServiceModelSamples) that jobs 3 and 4 rest on.
     public class SqlServerTransportTests
     {
         static readonly EndpointAddress Dispach = new EndpointAddress("sqlserver://localhost/sqlexpress/Dispach");
