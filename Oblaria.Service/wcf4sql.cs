@@ -42,76 +42,76 @@ namespace Oblaria
             contractSchema.ElementFormDefault = XmlSchemaForm.Qualified;
             contractSchema.TargetNamespace = WCF2SQLNamespace;
 
-            SqlConnection sqconn = new SqlConnection("Data source=.;database=Dispach;integrated security=sspi");
-            using (sqconn)
+            SqlConnection connection = new SqlConnection("Data source=.;database=Dispach;integrated security=sspi");
+            using (connection)
             {
-                sqconn.Open();
-                using (SqlCommand sc = sqconn.CreateCommand())
+                connection.Open();
+                using (SqlCommand command = connection.CreateCommand())
                 {
-                    sc.CommandText = @"select sys.all_objects.name, sys.all_objects.modify_date, sys.all_parameters.* 
+                    command.CommandText = @"select sys.all_objects.name, sys.all_objects.modify_date, sys.all_parameters.* 
                     from sys.all_objects FULL OUTER JOIN sys.all_parameters ON (sys.all_parameters.object_id = sys.all_objects.object_id)
                     where 
 	                    sys.all_objects.type = 'P' AND
 	                    is_ms_shipped = 0
                     ORDER BY sys.all_objects.name, sys.all_objects.object_id, parameter_id";
 
-                    sc.CommandType = CommandType.Text;
-                    using (SqlDataReader rs = sc.ExecuteReader())
+                    command.CommandType = CommandType.Text;
+                    using (SqlDataReader reader = command.ExecuteReader())
                     {
                         Operation op = null;
                         XmlSchemaSequence inputParameters = null;
                         XmlSchemaSequence outputParameters = null;
                         bool first = true;
-                        int last_objid = 0;
-                        string last_name = string.Empty;
+                        int procedureId = 0;
+                        string procedureName = string.Empty;
 
-                        while (rs.Read())
+                        while (reader.Read())
                         {
                             if (first)
                             {
                                 first = false;
-                                last_objid = rs.IsDBNull(2) ? 0 : rs.GetInt32(2);
-                                last_name = rs.GetString(0);
-                                last_name = XmlConvert.EncodeLocalName(last_name);
+                                procedureId = reader.IsDBNull(2) ? 0 : reader.GetInt32(2);
+                                procedureName = reader.GetString(0);
+                                procedureName = XmlConvert.EncodeLocalName(procedureName);
 
-                                op = CreatePortTypeOperation(context, contractSchema, last_name);
-                                inputParameters = CreateInputParameter(context, contractSchema, last_name, op);
-                                outputParameters = CreateOutputParameter(context, contractSchema, last_name, op);
+                                op = CreatePortTypeOperation(context, contractSchema, procedureName);
+                                inputParameters = CreateInputParameter(context, contractSchema, procedureName, op);
+                                outputParameters = CreateOutputParameter(context, contractSchema, procedureName, op);
                                 context.WsdlPortType.Operations.Add(op);
                             }
                             else
                             {
-                                if (rs.IsDBNull(2))
+                                if (reader.IsDBNull(2))
                                 {
-                                    last_name = rs.GetString(0);
-                                    last_name = XmlConvert.EncodeLocalName(last_name);
+                                    procedureName = reader.GetString(0);
+                                    procedureName = XmlConvert.EncodeLocalName(procedureName);
 
-                                    op = CreatePortTypeOperation(context, contractSchema, last_name);
-                                    inputParameters = CreateInputParameter(context, contractSchema, last_name, op);
-                                    outputParameters = CreateOutputParameter(context, contractSchema, last_name, op);
+                                    op = CreatePortTypeOperation(context, contractSchema, procedureName);
+                                    inputParameters = CreateInputParameter(context, contractSchema, procedureName, op);
+                                    outputParameters = CreateOutputParameter(context, contractSchema, procedureName, op);
                                     context.WsdlPortType.Operations.Add(op);
                                 }
-                                else if (last_objid != rs.GetInt32(2))
+                                else if (procedureId != reader.GetInt32(2))
                                 {
-                                    last_objid = rs.GetInt32(2);
-                                    last_name = rs.GetString(0);
-                                    last_name = XmlConvert.EncodeLocalName(last_name);
+                                    procedureId = reader.GetInt32(2);
+                                    procedureName = reader.GetString(0);
+                                    procedureName = XmlConvert.EncodeLocalName(procedureName);
 
-                                    op = CreatePortTypeOperation(context, contractSchema, last_name);
-                                    inputParameters = CreateInputParameter(context, contractSchema, last_name, op);
-                                    outputParameters = CreateOutputParameter(context, contractSchema, last_name, op);
+                                    op = CreatePortTypeOperation(context, contractSchema, procedureName);
+                                    inputParameters = CreateInputParameter(context, contractSchema, procedureName, op);
+                                    outputParameters = CreateOutputParameter(context, contractSchema, procedureName, op);
                                     context.WsdlPortType.Operations.Add(op);
                                 }
                             }
 
-                            if (!rs.IsDBNull(2))
+                            if (!reader.IsDBNull(2))
                             {
                                 XmlSchemaElement element = new XmlSchemaElement();
                                 element.MinOccurs = 1;
                                 element.MaxOccurs = 1;
 
-                                element.Name = rs.GetString(3).Substring(1);
-                                Byte type = rs.GetByte(rs.GetOrdinal("system_type_id"));
+                                element.Name = reader.GetString(3).Substring(1);
+                                Byte type = reader.GetByte(reader.GetOrdinal("system_type_id"));
                                 switch (type)
                                 {
                                     case 35:    // text
@@ -162,7 +162,7 @@ namespace Oblaria
                                     default:
                                         break;
                                 }
-                                (rs.GetBoolean(rs.GetOrdinal("is_output")) ? outputParameters : inputParameters).Items.Add(element);
+                                (reader.GetBoolean(reader.GetOrdinal("is_output")) ? outputParameters : inputParameters).Items.Add(element);
                             }
                         }
                     }
@@ -189,17 +189,17 @@ namespace Oblaria
         public void ExportEndpoint(WsdlExporter exporter, WsdlEndpointConversionContext context)
         {
             ServiceDescription wsdl = exporter.GeneratedWsdlDocuments[0].ServiceDescriptions["http://tempuri.org/"];
-            Port p = new Port();
-            p.Name = "sqlserver_IStoredProcedures";
+            Port port = new Port();
+            port.Name = "sqlserver_IStoredProcedures";
 
-            p.Binding = new XmlQualifiedName("sqlserver_IStoredProcedures", "http://tempuri.org/");
+            port.Binding = new XmlQualifiedName("sqlserver_IStoredProcedures", "http://tempuri.org/");
 
-            SoapAddressBinding soap_addr = new SoapAddressBinding();
+            SoapAddressBinding addressBinding = new SoapAddressBinding();
 
-            soap_addr.Location = Uri.EscapeUriString("sqlserver://dbhost.example:sqlexpress/Dispach?integrated security=sspi");
+            addressBinding.Location = Uri.EscapeUriString("sqlserver://dbhost.example:sqlexpress/Dispach?integrated security=sspi");
 
-            p.Extensions.Add(soap_addr);
-            wsdl.Services[0].Ports.Add(p);
+            port.Extensions.Add(addressBinding);
+            wsdl.Services[0].Ports.Add(port);
 
             Binding binding = new Binding();
 
@@ -239,13 +239,13 @@ namespace Oblaria
             message.ExtensibleAttributes[0].Value = WCF2SQLNamespace + "/IStoredProcedures/" + operationName + "Response";
             op.Messages.Add(message);
 
-            Message m = new Message();
-            m.Name = "IStoredProcedures_" + operationName + "_OutputParameters";
+            Message wsdlMessage = new Message();
+            wsdlMessage.Name = "IStoredProcedures_" + operationName + "_OutputParameters";
             MessagePart outPart = new MessagePart();
             outPart.Name = "parameters";
             outPart.Element = new XmlQualifiedName(operationName + "Response", WCF2SQLNamespace);
-            m.Parts.Add(outPart);
-            context.WsdlPortType.ServiceDescription.Messages.Add(m); // <wsdl:message/>
+            wsdlMessage.Parts.Add(outPart);
+            context.WsdlPortType.ServiceDescription.Messages.Add(wsdlMessage); // <wsdl:message/>
 
             XmlSchemaElement parameters = new XmlSchemaElement();
             parameters.Name = operationName + "Response";
@@ -265,13 +265,13 @@ namespace Oblaria
             message.ExtensibleAttributes[0].Value = WCF2SQLNamespace + "/IStoredProcedures/" + operationName;
             op.Messages.Add(message);
 
-            Message m = new Message();
-            m.Name = "IStoredProcedures_" + operationName + "_InputParameters";
+            Message wsdlMessage = new Message();
+            wsdlMessage.Name = "IStoredProcedures_" + operationName + "_InputParameters";
             MessagePart inPart = new MessagePart();
             inPart.Name = "parameters";
             inPart.Element = new XmlQualifiedName(operationName, WCF2SQLNamespace);
-            m.Parts.Add(inPart);
-            context.WsdlPortType.ServiceDescription.Messages.Add(m);
+            wsdlMessage.Parts.Add(inPart);
+            context.WsdlPortType.ServiceDescription.Messages.Add(wsdlMessage);
             XmlSchemaElement parameters = new XmlSchemaElement();
             parameters.Name = operationName;
             XmlSchemaComplexType parametersType = new XmlSchemaComplexType();
@@ -288,10 +288,10 @@ namespace Oblaria
 
             standardOperation.Name = operationName;
 
-            SoapOperationBinding soapbinding = new SoapOperationBinding();
-            soapbinding.SoapAction = WCF2SQLNamespace + "/IStoredProcedures/" + operationName;
-            soapbinding.Style = SoapBindingStyle.Document;
-            standardOperation.Extensions.Add(soapbinding);
+            SoapOperationBinding soapOperation = new SoapOperationBinding();
+            soapOperation.SoapAction = WCF2SQLNamespace + "/IStoredProcedures/" + operationName;
+            soapOperation.Style = SoapBindingStyle.Document;
+            standardOperation.Extensions.Add(soapOperation);
 
             SoapBodyBinding body = new SoapBodyBinding();
             body.Use = SoapBindingUse.Literal;
