@@ -84,8 +84,8 @@ namespace Microsoft.ServiceModel.Samples
                         XmlSchemaSequence parameterTypeOut = null;
 
                         bool first = true;
-                        int procedure_id = 0;
-                        string procedure_name = string.Empty;
+                        int procedureId = 0;
+                        string procedureName = string.Empty;
                         while (reader.Read())
                         {
 
@@ -96,26 +96,26 @@ namespace Microsoft.ServiceModel.Samples
                             if (first)
                             {
                                 first = false;
-                                procedure_id = reader.GetInt32(2);
-                                procedure_name = reader.GetString(0);
+                                procedureId = reader.GetInt32(2);
+                                procedureName = reader.GetString(0);
                                 // The name is used in element and message names, so characters not
                                 // allowed in an XML name are escaped first.
-                                procedure_name = XmlConvert.EncodeLocalName(procedure_name);
-                                operation = CreatePortTypeOperation(context, schema, procedure_name);
-                                parameterType = CreateInputParameter(context, schema, procedure_name, operation);
-                                parameterTypeOut = CreateOutputParameter(context, schema, procedure_name, operation);
+                                procedureName = XmlConvert.EncodeLocalName(procedureName);
+                                operation = CreatePortTypeOperation(context, schema, procedureName);
+                                parameterType = CreateInputParameter(context, schema, procedureName, operation);
+                                parameterTypeOut = CreateOutputParameter(context, schema, procedureName, operation);
                                 context.WsdlPortType.Operations.Add(operation);
                             }
                             else
                             {
-                                if (procedure_id != reader.GetInt32(2))
+                                if (procedureId != reader.GetInt32(2))
                                 {
-                                    procedure_id = reader.GetInt32(2);
-                                    procedure_name = reader.GetString(0);
-                                    procedure_name = XmlConvert.EncodeLocalName(procedure_name);
-                                    operation = CreatePortTypeOperation(context, schema, procedure_name);
-                                    parameterType = CreateInputParameter(context, schema, procedure_name, operation);
-                                    parameterTypeOut = CreateOutputParameter(context, schema, procedure_name, operation);
+                                    procedureId = reader.GetInt32(2);
+                                    procedureName = reader.GetString(0);
+                                    procedureName = XmlConvert.EncodeLocalName(procedureName);
+                                    operation = CreatePortTypeOperation(context, schema, procedureName);
+                                    parameterType = CreateInputParameter(context, schema, procedureName, operation);
+                                    parameterTypeOut = CreateOutputParameter(context, schema, procedureName, operation);
                                     context.WsdlPortType.Operations.Add(operation);
                                 }
                             }
@@ -213,7 +213,7 @@ namespace Microsoft.ServiceModel.Samples
 
             // Takes the service description for the default namespace from the first generated
             // WSDL document; the port goes into that description's first service.
-            System.Web.Services.Description.ServiceDescription sd = exporter.GeneratedWsdlDocuments[0].ServiceDescriptions["http://tempuri.org/"];
+            System.Web.Services.Description.ServiceDescription wsdl = exporter.GeneratedWsdlDocuments[0].ServiceDescriptions["http://tempuri.org/"];
 
             Port port = new Port();
             port.Name = "sqlserver_IStoredProcedures";
@@ -224,7 +224,7 @@ namespace Microsoft.ServiceModel.Samples
             SoapAddressBinding addressBinding = new SoapAddressBinding();
             addressBinding.Location = Uri.EscapeUriString("sqlserver://alromex-vista:sqlexpress/northwind?integrated security=sspi");
             port.Extensions.Add(addressBinding);
-            sd.Services[0].Ports.Add(port);
+            wsdl.Services[0].Ports.Add(port);
 
             Binding binding = new Binding();
             binding.Name = "sqlserver_IStoredProcedures";
@@ -234,7 +234,7 @@ namespace Microsoft.ServiceModel.Samples
             SoapBinding soapBinding = new SoapBinding();
             soapBinding.Transport = "http://schemas.xmlsoap.org/soap/sqlserver";
             binding.Extensions.Add(soapBinding);
-            sd.Bindings.Add(binding);
+            wsdl.Bindings.Add(binding);
 
             // Adds a binding operation for each operation name of the contract's port type, whose
             // SOAP action is the service prefix followed by that name.
@@ -275,16 +275,16 @@ namespace Microsoft.ServiceModel.Samples
             // The Action attribute is stored as an extensible attribute in the addressing
             // namespace, and its value is set right after creation.
             message.ExtensibleAttributes = new XmlAttribute[] { owner.CreateAttribute("Action", addressing) };
-            message.ExtensibleAttributes[0].Value = "urn:oblaria:wcf2sql/IStoredProcedures/" + operationName + "Response";
+            message.ExtensibleAttributes[0].Value = serviceNamespace + "/IStoredProcedures/" + operationName + "Response";
             op.Messages.Add(message);
 
-            System.Web.Services.Description.Message messageT = new System.Web.Services.Description.Message();
-            messageT.Name = "IStoredProcedures_" + operationName + "_OutputParameters";
-            MessagePart mp = new MessagePart();
-            mp.Name = "parameters";
-            mp.Element = new XmlQualifiedName(operationName + "Response", serviceNamespace);
-            messageT.Parts.Add(mp);
-            context.WsdlPortType.ServiceDescription.Messages.Add(messageT);
+            System.Web.Services.Description.Message wsdlMessage = new System.Web.Services.Description.Message();
+            wsdlMessage.Name = "IStoredProcedures_" + operationName + "_OutputParameters";
+            MessagePart part = new MessagePart();
+            part.Name = "parameters";
+            part.Element = new XmlQualifiedName(operationName + "Response", serviceNamespace);
+            wsdlMessage.Parts.Add(part);
+            context.WsdlPortType.ServiceDescription.Messages.Add(wsdlMessage);
 
             XmlSchemaElement schemaElement = new XmlSchemaElement();
             schemaElement.Name = operationName + "Response";
@@ -309,16 +309,16 @@ namespace Microsoft.ServiceModel.Samples
             OperationMessage message = new OperationInput();
             message.Message = new XmlQualifiedName("IStoredProcedures_" + operationName + "_InputParameters", serviceNamespace);
             message.ExtensibleAttributes = new XmlAttribute[] { owner.CreateAttribute("Action", addressing) };
-            message.ExtensibleAttributes[0].Value = "urn:oblaria:wcf2sql/IStoredProcedures/" + operationName;
+            message.ExtensibleAttributes[0].Value = serviceNamespace + "/IStoredProcedures/" + operationName;
             op.Messages.Add(message);
 
-            System.Web.Services.Description.Message messageT = new System.Web.Services.Description.Message();
-            messageT.Name = "IStoredProcedures_" + operationName + "_InputParameters";
-            MessagePart mp = new MessagePart();
-            mp.Name = "parameters";
-            mp.Element = new XmlQualifiedName(operationName, serviceNamespace);
-            messageT.Parts.Add(mp);
-            context.WsdlPortType.ServiceDescription.Messages.Add(messageT);
+            System.Web.Services.Description.Message wsdlMessage = new System.Web.Services.Description.Message();
+            wsdlMessage.Name = "IStoredProcedures_" + operationName + "_InputParameters";
+            MessagePart part = new MessagePart();
+            part.Name = "parameters";
+            part.Element = new XmlQualifiedName(operationName, serviceNamespace);
+            wsdlMessage.Parts.Add(part);
+            context.WsdlPortType.ServiceDescription.Messages.Add(wsdlMessage);
 
             XmlSchemaElement schemaElement = new XmlSchemaElement();
             schemaElement.Name = operationName;
@@ -345,17 +345,17 @@ namespace Microsoft.ServiceModel.Samples
             OperationBinding operation = new OperationBinding();
             operation.Name = operationName;
             SoapOperationBinding soapOperation = new SoapOperationBinding();
-            soapOperation.SoapAction = "urn:oblaria:wcf2sql/IStoredProcedures/" + operationName;
+            soapOperation.SoapAction = serviceNamespace + "/IStoredProcedures/" + operationName;
             soapOperation.Style = SoapBindingStyle.Document;
             operation.Extensions.Add(soapOperation);
 
-            SoapBodyBinding elem = new SoapBodyBinding();
-            elem.Use = SoapBindingUse.Literal;
+            SoapBodyBinding body = new SoapBodyBinding();
+            body.Use = SoapBindingUse.Literal;
             operation.Input = new System.Web.Services.Description.InputBinding();
-            operation.Input.Extensions.Add(elem);
+            operation.Input.Extensions.Add(body);
 
             operation.Output = new System.Web.Services.Description.OutputBinding();
-            operation.Output.Extensions.Add(elem);
+            operation.Output.Extensions.Add(body);
 
             binding.Operations.Add(operation);
 
