@@ -33,7 +33,7 @@ namespace Microsoft.ServiceModel.Samples
 
         public SqlServerParameterFormatter(string operationName, ParameterInfo[] parameterInfos, IClientMessageFormatter innerClientFormatter, string action, EndpointAddress address)
         {
-            if (operationName == null) throw new ArgumentNullException("methodName");
+            if (operationName == null) throw new ArgumentNullException("operationName");
             if (parameterInfos == null) throw new ArgumentNullException("parameterInfos");
             if (innerClientFormatter == null) throw new ArgumentNullException("innerClientFormatter");
             if (action == null) throw new ArgumentNullException("action");
@@ -65,7 +65,7 @@ namespace Microsoft.ServiceModel.Samples
 			// throws here.
 			message.Headers.Action = new UriBuilder(action).Uri.Segments[2];
 
-			List<SqlParameter> rParameters = new List<SqlParameter>();
+			List<SqlParameter> sqlParameters = new List<SqlParameter>();
 			int counter = 0;
 			foreach(ParameterInfo item in parameterInfos)
 			{
@@ -80,15 +80,15 @@ namespace Microsoft.ServiceModel.Samples
 						object body = bodyMember.GetValue(parameters[counter]);
 						foreach (FieldInfo member in bodyMember.FieldType.GetFields())
 						{
-							rParameters.Add(new SqlParameter(member.Name, member.GetValue(body)));
+							sqlParameters.Add(new SqlParameter(member.Name, member.GetValue(body)));
 						}
 					}
 					counter++;
 					continue;
 				}
-				rParameters.Add(new SqlParameter(item.Name, parameters[counter++]));
+				sqlParameters.Add(new SqlParameter(item.Name, parameters[counter++]));
 			}
-			message.Properties.Add("sqlParameters", rParameters);
+			message.Properties.Add("sqlParameters", sqlParameters);
 
             return message;
         }

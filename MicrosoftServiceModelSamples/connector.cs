@@ -41,8 +41,6 @@ namespace Microsoft.ServiceModel.Samples
                     typeof(SampleProfileSqlServerBinding).AssemblyQualifiedName,
                     binding.GetType().AssemblyQualifiedName));
             }
-
-            SampleProfileSqlServerBinding receiveQueueBinding = (SampleProfileSqlServerBinding)binding;
         }
     }
 
