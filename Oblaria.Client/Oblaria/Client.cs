@@ -16,19 +16,19 @@ namespace Oblaria
 
             try
             {
-                using (DataReaderContainer drc = consumerProxy.GetAllRoutes())
+                using (DataReaderContainer routes = consumerProxy.GetAllRoutes())
                 {
-                    for (int f = 0; f < drc.Reader.FieldCount; f++)
+                    for (int f = 0; f < routes.Reader.FieldCount; f++)
                     {
-                        Console.Write(drc.Reader.GetName(f));
+                        Console.Write(routes.Reader.GetName(f));
                         Console.Write(",");
                     }
                     Console.WriteLine();
-                    while (drc.Reader.Read())
+                    while (routes.Reader.Read())
                     {
-                        for (int f = 0; f < drc.Reader.FieldCount; f++)
+                        for (int f = 0; f < routes.Reader.FieldCount; f++)
                         {
-                            Console.Write(drc.Reader.GetValue(f));
+                            Console.Write(routes.Reader.GetValue(f));
                             Console.Write(",");
                         }
                         Console.WriteLine();
@@ -72,8 +72,7 @@ namespace Oblaria
                 innerBehavior = operationDescription.Behaviors.Remove<XmlSerializerOperationBehavior>();
                 if (innerBehavior == null)
                 {
-                    SqlServerOperationBehavior ssob = operationDescription.Behaviors.Find<SqlServerOperationBehavior>();
-                    if (ssob == null)
+                    if (operationDescription.Behaviors.Find<SqlServerOperationBehavior>() == null)
                     {
                         throw new System.InvalidOperationException("Could not find DataContractFormatter or XmlSerializer on the contract");
                     }
