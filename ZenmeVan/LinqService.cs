@@ -20,45 +20,37 @@ namespace ZenmeVan
         public IList<Region> GetRegions()
         {
             var db = new NorthwindDataContext();
-            var regions = db.Regions;
-            return regions.ToList();
+            return db.Regions.ToList();
         }
 
         public IList<Region> GetFilteredRegions(string xmlExpression)
         {
             var db = new NorthwindDataContext();
-            var t = db.Regions;
             var expression = this.DeserializeExpression(xmlExpression);
-            var filteredRegions = t.Where(expression);
+            var filteredRegions = db.Regions.Where(expression);
             return filteredRegions.ToList();
         }
         
         public IList<Territory> GetTerritories()
         {
             var db = new NorthwindDataContext();
-            
-            var t = db.Territories;
-
-
-            var dlo = new System.Data.Linq.DataLoadOptions();
-            
-            dlo.LoadWith<Territory>(territory => territory.Region);
-            db.LoadOptions = dlo;
-            return
-                t.ToList();
+            var loadOptions = new System.Data.Linq.DataLoadOptions();
+            loadOptions.LoadWith<Territory>(territory => territory.Region);
+            db.LoadOptions = loadOptions;
+            return db.Territories.ToList();
         }
 
         public void SaveRegion(Region region)
         {
             var db = new NorthwindDataContext();
-            var t = db.Regions;
-            if (t.Any(dbRegion => dbRegion.RegionID == region.RegionID))
+            var regions = db.Regions;
+            if (regions.Any(dbRegion => dbRegion.RegionID == region.RegionID))
             {
-                t.Attach(region, true);
+                regions.Attach(region, true);
             }
             else
             {
-                t.InsertOnSubmit(region);
+                regions.InsertOnSubmit(region);
             }
             db.SubmitChanges();
         }
