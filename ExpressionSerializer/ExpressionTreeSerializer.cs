@@ -345,43 +345,35 @@ namespace ExpressionSerializer
         {
             if (expression is LambdaExpression)
             {
-                var exp = (LambdaExpression)expression;
-                ToXml(exp, writer);
+                ToXml((LambdaExpression)expression, writer);
             }
             else if (expression is BinaryExpression)
             {
-                var exp = (BinaryExpression)expression;
-                ToXml(exp, writer);
+                ToXml((BinaryExpression)expression, writer);
             }
             else if (expression is UnaryExpression)
             {
-                var exp = (UnaryExpression)expression;
-                ToXml(exp, writer);
+                ToXml((UnaryExpression)expression, writer);
             }
             else if (expression is ParameterExpression)
             {
-                var exp = (ParameterExpression)expression;
-                ToXml(exp, writer);
+                ToXml((ParameterExpression)expression, writer);
             }
             else if (expression is ConstantExpression)
             {
-                var exp = (ConstantExpression)expression;
-                ToXml(exp, writer);
+                ToXml((ConstantExpression)expression, writer);
             }
             else if (expression is ConditionalExpression)
             {
-                var exp = (ConditionalExpression)expression;
-                ToXml(exp, writer);
+                ToXml((ConditionalExpression)expression, writer);
             }
             else if (expression is MethodCallExpression)
             {
-                var exp = (MethodCallExpression)expression;
-                ToXml(exp, writer);
+                ToXml((MethodCallExpression)expression, writer);
             }
             else if (expression is MemberExpression)
             {
-                var exp = (MemberExpression)expression;
-                ToXml(exp, writer);
+                ToXml((MemberExpression)expression, writer);
             }
             else
             {
@@ -542,7 +534,7 @@ namespace ExpressionSerializer
 
             context.RemoveAll(p => parameters.Contains(p));
 
-            return Expression.Lambda(type, body, new List<ParameterExpression>(parameters));
+            return Expression.Lambda(type, body, parameters);
         }
 
         private static BinaryExpression DeserializeBinaryExpression(System.Xml.XmlReader reader, List<ParameterExpression> context)
