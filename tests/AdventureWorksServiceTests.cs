@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Jobs 1 and 2: the AdventureWorks data service in the running host, over the SQL Server stand-in.
+    // The AdventureWorks data service in the running host, over the SQL Server stand-in.
     public class AdventureWorksServiceTests
     {
         const string Service = "http://localhost:8088/AdventureWorks.svc/";

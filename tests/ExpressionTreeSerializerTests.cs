@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Job 11: lambdas go to XML and back, and the copy gives the same results as the original.
+    // Lambdas go to XML and back, and the copy gives the same results as the original.
     public class ExpressionTreeSerializerTests
     {
         static Expression<Func<T, TResult>> RoundTrip<T, TResult>(Expression<Func<T, TResult>> expression)

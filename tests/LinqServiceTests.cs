@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Jobs 7 to 10: ZenmeVan's LinqService in the running host, over Northwind in the SQL Server stand-in.
+    // ZenmeVan's LinqService in the running host, over Northwind in the SQL Server stand-in.
     public class LinqServiceTests
     {
         static ILinqService Service()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Jobs 3 to 5 against the SQL Server and Cuentas stand-ins, through Oblaria.Client's App.config.
+    // The Oblaria client and CuentasClient against the SQL Server and Cuentas stand-ins, through Oblaria.Client's App.config.
     public class OblariaClientTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // The rules of the sqlserver transport (MicrosoftServiceModelSamples) that jobs 3 and 4 rest on.
+    // The rules of the sqlserver transport (MicrosoftServiceModelSamples) that the Oblaria client and StoredProceduresClient rest on.
     public class SqlServerTransportTests
     {
         static readonly EndpointAddress Dispach = new EndpointAddress("sqlserver://localhost/sqlexpress/Dispach");
@@ -63,7 +63,7 @@ namespace Backend.Tests
             IChannelFactory<IRequestChannel> factory = new SampleProfileSqlServerBinding().BuildChannelFactory<IRequestChannel>();
             factory.Open();
             IRequestChannel channel = factory.CreateChannel(Dispach);
-            // Opened the asynchronous way; the synchronous one is the proxies' (jobs 3 and 4).
+            // Opened the asynchronous way; the synchronous one is the proxies'.
             channel.EndOpen(channel.BeginOpen(null, null));
             Message request = Message.CreateMessage(MessageVersion.Default, "NoSuchProcedure");
             request.Properties.Add("sqlParameters", new List<SqlParameter>());

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Job 4: the typed proxy over the sqlserver binding, its formatters replaced as Client.Main does.
+    // The typed proxy over the sqlserver binding, its formatters replaced as Client.Main does.
     public class StoredProceduresClientTests
     {
         static StoredProceduresClient CreateClient()

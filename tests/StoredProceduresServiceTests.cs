@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    // Job 6: the stored-procedures service in the running host, its WSDL written by wcf4sql.
+    // The stored-procedures service in the running host, its WSDL written by wcf4sql.
     public class StoredProceduresServiceTests
     {
         const string Address = "http://localhost:8080/StoredProcedures";
