@@ -6,7 +6,7 @@ using Microsoft.ServiceModel.Samples;
 
 namespace Oblaria
 {
-    class Client
+    public class Client
     {
         static void Main()
         {
